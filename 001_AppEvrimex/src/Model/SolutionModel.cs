@@ -1,0 +1,6 @@
+namespace AppEvrimex.Model
+{
+    class SolutionModel
+    {
+    }
+}

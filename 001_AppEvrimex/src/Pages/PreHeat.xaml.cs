@@ -1,0 +1,554 @@
+using AppEvrimex.Model;
+using AppEvrimex.ViewModel;
+using Rg.Plugins.Popup.Services;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace AppEvrimex.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PreHeat : ContentPage
+    {
+        private Detail Navigate_ => Application.Current.MainPage as Detail;
+        private bool confirma_parametros;
+        private int posicao_lista;
+        private int auto_id;
+        private string Id_ = string.Empty;
+        private string IP_esp;
+        public static System.Collections.ObjectModel.ObservableCollection<EventoCadastrado> ListaEventos;
+        private bool evento_salvo;
+
+        public PreHeat()
+        {
+            InitializeComponent();
+            IP_esp = Preferences.Get("IP", null);
+            try
+            {
+                BindingContext = new EventoCadastrado();
+                
+                // Each of the seven rows holds one window: 0 id, 1/2 start hour and tens of
+                // minutes, 3/4 end, 5 weekday code, 6 enabled flag. A null id marks a free row.
+                parametros[0] = new string[7];
+                parametros[1] = new string[7];
+                parametros[2] = new string[7];
+                parametros[3] = new string[7];
+                parametros[4] = new string[7];
+                parametros[5] = new string[7];
+                parametros[6] = new string[7];
+
+                ListaEventos = new System.Collections.ObjectModel.ObservableCollection<EventoCadastrado>();
+                Lista_eventos.ItemsSource = ListaEventos;
+
+                // Slider ranges follow the heater's reading only when it is above 20. Switch-on
+                // stays one degree under switch-off.
+                if (ViewModelControle.Temp_aquecedor_ > 20) 
+                {
+                    SliderTemperaturaDesliga.Maximum = ViewModelControle.Temp_aquecedor_;
+                    SliderTemperaturaLiga.Maximum = ViewModelControle.Temp_aquecedor_ - 1;
+
+                    TemperaturaAtual.Text = ViewModelControle.Temp_aquecedor_.ToString();
+                }
+
+                // The list is still empty here, so this is zero; Eventos_salvos resets it and
+                // hands out ids from there.
+                auto_id = ListaEventos.Count;
+                Eventos_salvos();
+            }
+            catch (Exception){}
+        }
+        private void H1_end_SizeChanged(object sender, EventArgs e)
+        {
+
+            try
+            {
+                TimePicker send = (TimePicker)sender;
+                TimeSpan time = send.Time;
+                Id_ = send.AutomationId;
+
+                int value1 = time.Hours; 
+                // Minutes are kept in tens; the picker is snapped down, so 7:47 becomes 7:40 and
+                // is stored as hour 7 and 4.
+                int value2 = time.Minutes / 10;
+
+                send.Time = TimeSpan.Parse($"{value1}:{(value2 * 10)}");
+
+                for (int i = 0; i < parametros.Length; i++)
+                {
+                    // Rows are matched by the AutomationId that the template binds to the event
+                    // id, which is the same value kept in column 0.
+                    if (Id_ != null && parametros[i][0] == Id_)
+                    {
+                        parametros[i][3] = value1.ToString();
+                        parametros[i][4] = value2.ToString();
+                        break;
+                    }
+                }
+            }
+            catch{}
+        }
+        private void H1_init_SizeChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                TimePicker send = (TimePicker)sender;
+                TimeSpan time = send.Time;
+                Id_ = send.AutomationId;
+
+                int value1 = time.Hours; 
+                int value2 = time.Minutes / 10;
+
+                send.Time = TimeSpan.Parse($"{value1}:{(value2 * 10)}");
+
+                for (int i = 0; i < parametros.Length; i++)
+                {
+                    if (Id_ != null && parametros[i][0] == Id_)
+                    {
+                        parametros[i][1] = value1.ToString();
+                        parametros[i][2] = value2.ToString();
+                        break;
+                    }
+                }
+            }
+            catch{}
+        }
+        private void Dias_da_semana_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                Picker send = (Picker)sender;
+
+                Id_ = send.AutomationId;
+
+                for (int i = 0; i < parametros.Length; i++)
+                {
+                    if (parametros[i][0] == Id_)
+                    {
+                        parametros[i][5] = (send.SelectedIndex + 1).ToString(); //Salva o valor do index da lista do picker;
+                        break;
+                    }
+                }
+            }
+            catch{}
+        }
+        private void _switch2_Toggled(object sender, ToggledEventArgs e)
+        {
+            try
+            {
+                Switch interruptor = (Switch)sender;
+
+                Id_ = interruptor.AutomationId;
+
+                for (int i = 0; i < parametros.Length; i++)
+                {
+                    if (parametros[i][0] == Id_)
+                    {
+                        if (e.Value == true)
+                        {
+                            parametros[i][6] = "1";
+                            break;
+                        }
+                        else
+                        {
+                            parametros[i][6] = "0";
+                            break;
+                        }
+                    }
+                }
+            }
+            catch {}
+        }
+        private void Excluir_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                ImageButton excluir = (ImageButton)sender;
+                Id_ = excluir.AutomationId;
+
+                // Deletes the item centred in the view, tracked by Lista_eventos_Scrolled, and the
+                // parameter row whose id matches the button.
+                ListaEventos.RemoveAt(posicao_lista);
+                Maximo.Text = ListaEventos.Count.ToString();
+
+                // If the last item was removed, the position moves back so it stays within the
+                // list.
+                if (posicao_lista == ListaEventos.Count)
+                {
+                    posicao_lista -= 1;
+                    Posicoes.Text = (ListaEventos.Count).ToString();
+                }
+
+                for (int i = 0; i < parametros.Length; i++)
+                {
+                    if (parametros[i][0] == Id_)
+                    {
+                        for (int j = 0; j < parametros[i].Length; j++)
+                        {
+                            parametros[i][j] = null;
+                        }
+                        break;
+                    }
+                }
+            }
+            catch {}
+        }
+        private void Adicionar_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                iPlataform dependency = DependencyService.Get<iPlataform>();
+                int lista_ = ListaEventos.Count;
+
+                if (lista_ < 7)
+                {
+                    if (lista_ == 0)
+                    {
+                        Posicoes.Text = (lista_ + 1).ToString();
+                    }
+                    Maximo.Text = (lista_ + 1).ToString();
+                    // A new window starts with Repeticao 8 and disabled. Its parameter row starts
+                    // as all zeros until the user edits it.
+                    ListaEventos.Add(new EventoCadastrado { Id_evento = auto_id.ToString(), Repeticao = 8, switch_ = false });
+                    Lista_eventos.ItemsSource = ListaEventos;
+
+                    Lista_eventos.ScrollTo(lista_, position: ScrollToPosition.MakeVisible);
+
+                    for (int i = 0; i < parametros.Length; i++)
+                    {
+                        if (parametros[i][0] == null)
+                        {
+                            // The list item and the parameter row get the same auto_id, and it
+                            // then goes up by one so the ids stay unique.
+                            parametros[i][0] = (auto_id++).ToString();
+                            parametros[i][1] = "0";
+                            parametros[i][2] = "0";
+                            parametros[i][3] = "0";
+                            parametros[i][4] = "0";
+                            parametros[i][5] = "0";
+                            parametros[i][6] = "0";
+                            break;
+                        }
+                    }
+                }
+                else if (lista_ == 7)
+                {
+                    dependency.AlertShow("Não é possível adicionar mais eventos");
+                }
+            }
+            catch {}
+        }
+        private void Lista_eventos_Scrolled(object sender, ItemsViewScrolledEventArgs e)
+        {
+            try
+            {
+                posicao_lista = e.CenterItemIndex;
+
+                Posicoes.Text = (posicao_lista + 1).ToString();
+            }
+            catch{}
+        }
+        private async void ImageButton_Clicked(object sender, EventArgs e)
+        {
+            iPlataform salva_dependecy = DependencyService.Get<iPlataform>();
+
+            await PopupNavigation.Instance.PushAsync(new PopUpindicator("", false), true);
+            // formata_envio is async void and cannot be awaited; the fixed wait below is what
+            // gives its reply time to set confirma_parametros before the flag is read.
+            formata_envio();
+            ViewModelControle.flag_preHeat = false;
+            // A reply that arrives later than this wait is reported as a failure.
+            await Task.Delay(5000);
+
+            if (confirma_parametros == true)
+            {
+                if (PopupNavigation.Instance.PopupStack.Count > 0)
+                {
+                    await PopupNavigation.Instance.PopAsync(true);
+                }
+                await Navigation.PopModalAsync();
+                confirma_parametros = false;
+
+                salva_dependecy.AlertShow("Eventos salvos com sucesso!");
+            }
+            else
+            {
+                if (PopupNavigation.Instance.PopupStack.Count > 0)
+                {
+                    await PopupNavigation.Instance.PopAsync(true);
+                }
+                await PopupNavigation.Instance.PushAsync(new PopUpindicator("Falha ao salvar os eventos!", true), true);
+                await Task.Delay(1000);
+                if (PopupNavigation.Instance.PopupStack.Count > 0)
+                {
+                    await PopupNavigation.Instance.PopAsync(true);
+                }
+                confirma_parametros = false;
+            }
+        }
+        private async void formata_envio()
+        {
+            delta_temp = (int)SliderTemperaturaDesliga.Value - (int)SliderTemperaturaLiga.Value;
+            int i = 0;
+            try
+            {
+                string return_formato = null;
+
+                for (i = 0 ; i < parametros.Length; i++)
+                {
+                    if (parametros[i][0] != null)
+                    {
+                        // Each window becomes two records: start hour, start tens of minutes and
+                        // the weekday code tagged t1, then end hour, end tens of minutes, the same
+                        // weekday code tagged t2 and the enabled flag. Example: 6:30 to 7:00, code
+                        // 2, enabled gives "6,3,2,t1;7,0,2,t2,1;".
+                        return_formato += parametros[i][1] + "," + parametros[i][2] + "," + parametros[i][5] + ",t1;" + parametros[i][3] + "," + parametros[i][4] + "," + parametros[i][5] + ",t2," + parametros[i][6] + ";";
+                    }
+                }
+
+                if (return_formato == null)
+                {
+                    // With no windows the controller is still sent one placeholder start/end pair
+                    // so the command keeps its shape.
+                    return_formato = "0,0,9,t1;0,0,9,t2,0;";
+                }
+
+                // The command carries the switch-off temperature and the hysteresis, each times
+                // ten, then the schedule string. Example: off 60 and on 55 send 600/50/50/. The
+                // hysteresis goes twice.
+                string[] envio_eventos = await ClientESP.Current._getESP($"pre_heat_set_params/{(int)SliderTemperaturaDesliga.Value * 10}/{delta_temp * 10}/{delta_temp * 10}/{return_formato}");
+
+                return_formato = return_formato.Remove(return_formato.Length - 1);
+
+                // The reply counts as a confirmation only if it echoes the same parameters, so the
+                // trailing ';' is cut from the local copy first. Any other reply leaves
+                // confirma_parametros false.
+                if (envio_eventos[0].Contains($"{((int)SliderTemperaturaDesliga.Value * 10)}/{(delta_temp * 10)}/{(delta_temp * 10)}/{return_formato}"))
+                {
+                    confirma_parametros = true;
+                }
+                else
+                {
+                    confirma_parametros = false;
+                }
+            }
+            catch {}
+        }
+        public void Eventos_salvos()
+        {
+            // Blocks the slider handlers while the saved values load, so they don't fix the pair
+            // while it is half set.
+            evento_salvo = true;
+            string[] Eventos_salvos = null;
+            string[] campos_inicio = null;
+            string[] campos_temperatura = null;
+            string[] campos_fim = null;
+            string d1 = "0:0";
+            string d2 = "0:0";
+
+            auto_id = 0;
+            try
+            {
+                if (ViewModelControle.Eventos_pre_heat != null)
+                    Eventos_salvos = ViewModelControle.Eventos_pre_heat.Split(';');
+
+                if (Eventos_salvos != null && Eventos_salvos.Length != 0)
+                {
+                    // Saved records come in t1/t2 pairs, so the loop steps two at a time and stops
+                    // before a lone trailing piece, such as the empty one after the last ';'.
+                    for (int i = 0; i < Eventos_salvos.Length - 1; i += 2) // pula de dois em dois
+                    {
+                        if (Eventos_salvos[i] != null)
+                        {
+                            // The first start record carries the temperature header before its
+                            // first comma, split on '/': [0] is the switch-off temperature times
+                            // ten, [1] the hysteresis times ten, and [3] the hour of the first
+                            // window.
+                            if (i == 0)
+                            {
+                                campos_inicio = Eventos_salvos[i].Split(',');
+
+                                if (campos_inicio != null)
+                                    campos_temperatura = campos_inicio[0].Split('/');
+
+                                if (campos_temperatura != null)
+                                {
+                                    int value1 = int.Parse(campos_temperatura[0]) / 10;
+                                    delta_temp = int.Parse(campos_temperatura[1]) / 10;
+
+                                    // A saved switch-off value above the heater's current limit is
+                                    // lowered to one below that limit, keeping the same
+                                    // hysteresis.
+                                    if (value1 != 0 && value1 <= ViewModelControle.Temp_aquecedor_)
+                                    {
+                                        Temperatura_Desliga.Text = value1.ToString();
+                                        Temperatura_Liga.Text = (value1 - delta_temp).ToString();
+                                        SliderTemperaturaLiga.Value = double.Parse(Temperatura_Liga.Text);
+                                        SliderTemperaturaDesliga.Value = double.Parse(Temperatura_Desliga.Text);
+                                    }
+                                    else if (value1 > ViewModelControle.Temp_aquecedor_)
+                                    {
+                                        Temperatura_Desliga.Text = (ViewModelControle.Temp_aquecedor_ - 1).ToString();
+                                        Temperatura_Liga.Text = (int.Parse(Temperatura_Desliga.Text) - delta_temp).ToString();
+                                        SliderTemperaturaLiga.Value = double.Parse(Temperatura_Liga.Text);
+                                        SliderTemperaturaDesliga.Value = double.Parse(Temperatura_Desliga.Text);
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                campos_inicio = Eventos_salvos[i].Split(',');
+                            }
+                        }
+                        if (Eventos_salvos.Length >= (i + 1))
+                        if (Eventos_salvos[i + 1] != null)
+                            campos_fim = Eventos_salvos[i + 1].Split(',');
+
+                        if (campos_inicio.Length != 0)
+                        {
+                            if (i == 0)
+                            {
+                                // Minutes are stored as tens, so a stored 3 shows as 30.
+                                d1 = $"{campos_temperatura[3]}:{(int.Parse(campos_inicio[1]) * 10)}";
+                            }
+                            else
+                            {
+                                d1 = $"{campos_inicio[0]}:{(int.Parse(campos_inicio[1]) * 10)}";
+                            }
+                        }
+                        if (campos_fim.Length != 0)
+                        {
+                            d2 = $"{campos_fim[0]}:{(int.Parse(campos_fim[1]) * 10)}";
+
+                        }
+
+                        bool verif_switch = false;
+                        if (campos_fim.Length > 3)
+                        {
+                            switch (campos_fim[4])
+                            {
+                                case "0":
+                                    verif_switch = false;
+                                    break;
+                                case "1":
+                                    verif_switch = true;
+                                    break;
+                            }
+                        }
+                        // A pair whose start and end are both 0:0 is treated as an empty slot and
+                        // is not loaded.
+                        if (d1 != "0:0" || d2 != "0:0")
+                        {
+                            try
+                            {
+                                // The saved weekday code is one above the picker index, so 1 is
+                                // taken off here; picking adds it back in
+                                // Dias_da_semana_SelectedIndexChanged.
+                                ListaEventos.Add(new EventoCadastrado { Id_evento = auto_id.ToString(), H1_inicio = TimeSpan.Parse(d1), H1_fim = TimeSpan.Parse(d2), Repeticao = int.Parse(campos_inicio[2]) - 1, switch_ = verif_switch });
+                            }
+                            catch (Exception){}
+
+                            for (int j = 0; j < parametros.Length; j++)
+                            {
+                                if (parametros[j][0] == null)
+                                {
+                                    string[] sub_valeu = new string[4];
+
+                                    // Only the first window has the '/' header ahead of its hour,
+                                    // so only there is the hour taken from the fourth '/' field.
+                                    if (auto_id == 0 && campos_inicio[0] != null)
+                                    {
+                                        sub_valeu = campos_inicio[0].Split('/');
+                                    }
+                                    else
+                                    {
+                                        sub_valeu[3] = campos_inicio[0];
+                                    }
+
+                                    parametros[j][0] = auto_id++.ToString();
+                                    if (sub_valeu.Length > 2)
+                                        parametros[j][1] = sub_valeu[3];
+                                    parametros[j][2] = campos_inicio[1];
+                                    parametros[j][3] = campos_fim[0];
+                                    parametros[j][4] = campos_fim[1];
+                                    parametros[j][5] = (int.Parse(campos_inicio[2]) - 1).ToString();
+                                    parametros[j][6] = campos_fim[4];
+                                    break;
+                                }
+                            }
+                        }
+                    }
+                    Maximo.Text = ListaEventos.Count.ToString();
+                    if (ListaEventos.Count > 0)
+                    {
+                        Posicoes.Text = "1";
+                    }
+                    Lista_eventos.ItemsSource = ListaEventos;
+                }
+                evento_salvo = false;
+            }
+            catch (Exception){evento_salvo = false;}
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            // Returning true stops the hardware back button from closing the page. Only the flag
+            // is cleared.
+            base.OnBackButtonPressed();
+            ViewModelControle.flag_preHeat = false;
+
+            return true;
+        }
+
+        private async void Button_Clicked(object sender, EventArgs e)
+        {
+            ViewModelControle.flag_preHeat = false;
+            await Navigation.PopModalAsync();
+        }
+        private void SliderTemperaturaDesliga_ValueChanged(object sender, ValueChangedEventArgs e)
+        {
+            if (!evento_salvo)
+            {
+                int converte_valeu = (int)e.NewValue;
+                Temperatura_Desliga.Text = converte_valeu.ToString();
+
+                // Switch-off must stay above switch-on, so an off value at or below the on value
+                // drags the on value to one below it.
+                if (converte_valeu <= SliderTemperaturaLiga.Value)
+                {
+                    Temperatura_Liga.Text = (converte_valeu - 1).ToString();
+                    SliderTemperaturaLiga.Value = converte_valeu - 1;
+                }
+
+                if (SliderTemperaturaLiga.Value <= 20)
+                {
+                    Temperatura_Liga.Text = "20";
+                }
+            }
+        }
+        private void SliderTemperaturaLiga_ValueChanged(object sender, ValueChangedEventArgs e)
+        {
+            if (!evento_salvo)
+            {
+                int converte_valeu = (int)e.NewValue;
+                Temperatura_Liga.Text = converte_valeu.ToString();
+
+                if (converte_valeu <= 20)
+                {
+                    Temperatura_Liga.Text = "20";
+                }
+
+                Temperatura_Liga.Text = converte_valeu.ToString();
+                // Pushing switch-on past switch-off raises switch-off to one above it.
+                if (converte_valeu > SliderTemperaturaDesliga.Value)
+                {
+                    SliderTemperaturaDesliga.Value = converte_valeu + 1;
+                }
+            }
+        }
+    }
+}
