@@ -19,6 +19,8 @@ using AppEvrimex.ViewModel;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(AppEvrimex.Droid.MainActivity))]
+
 namespace AppEvrimex.Droid
 {
     [Activity(Label = "Controlador WiFi EVRIMEX", Icon = "@drawable/iconeEvrimex", Theme = "@style/MainTheme", MainLauncher = false, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, ScreenOrientation = ScreenOrientation.Portrait)]

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
 using AppEvrimex.Pages;
-using Rg.Plugins.Popup.Extensions;
 
 namespace AppEvrimex.Model
 {

@@ -25,5 +25,15 @@ namespace AppEvrimex.Model
         /// Returns nearby networks with their signal levels as a bindable collection.
         /// </summary>
         Task<ObservableCollection<LevelWiFi>> GetSsid_2();
+
+        /// <summary>
+        /// The request_location branches: 0 only tells the user, 1 is the start-up branch and 2
+        /// the search branch. Changing Wi-Fi only shows an alert on refusal, so it uses 0, the
+        /// branch that neither opens settings nor closes the app.
+        /// </summary>
+        enum permission_type
+        {
+            location = 0
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace AppEvrimex.Pages
         /// Resolves on every access and is null when the main page is not a Detail, so each
         /// navigation call below would then throw.
         /// </summary>
-        private global::AppEvrimex.Detail Navigate_ => global::Xamarin.Forms.Application.Current.MainPage as global::AppEvrimex.Detail;
+        private global::AppEvrimex.Pages.Detail Navigate_ => global::Xamarin.Forms.Application.Current.MainPage as global::AppEvrimex.Pages.Detail;
         public bool Stack_t
         {
             get => stack_stop;

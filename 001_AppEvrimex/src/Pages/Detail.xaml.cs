@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using AppEvrimex.Resx;
-using AppEvrimex.Classes;
 using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
-using AppEvrimex.ModelosView;
 
-using AppEvrimex.Localization;
 
 namespace AppEvrimex.Pages
 {
@@ -17,6 +13,23 @@ namespace AppEvrimex.Pages
     public partial class Detail : MasterDetailPage
     {
         Dictionary<int, NavigationPage> MenuPages = new Dictionary<int, NavigationPage>();
+
+        /// <summary>
+        /// Menu ids, the values NavigateFromMenu switches on.
+        /// </summary>
+        public enum paginas
+        {
+            controle = 0,
+            depuracao = 1,
+            historico = 3,
+            errosDePref = 4,
+            modelos = 5,
+            conviteConfig = 6,
+            sobre = 7,
+            termos = 9,
+            atualizacao = 10,
+            sendDialog = 11
+        }
 
         public Detail()
         {

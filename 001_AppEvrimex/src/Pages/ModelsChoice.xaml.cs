@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using AppEvrimex.Model;
 using AppEvrimex.ViewModel;
-using Rg.Plugins.Popup.Exceptions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -8,7 +8,7 @@ namespace AppEvrimex.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopUpindicator : PopupPage
     {
-        public PopUpindicator (string texto_indicator, bool visible_text)
+        public PopUpindicator (string texto_indicator, bool visible_text = true)
 		{
 			InitializeComponent ();
             Label_indicator.IsVisible = visible_text;

@@ -7,12 +7,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 
 namespace AppEvrimex.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PreHeat : ContentPage
     {
         private Detail Navigate_ => Application.Current.MainPage as Detail;
@@ -23,6 +23,18 @@ namespace AppEvrimex.Pages
         private string IP_esp;
         public static System.Collections.ObjectModel.ObservableCollection<EventoCadastrado> ListaEventos;
         private bool evento_salvo;
+        private int delta_temp;
+        private string[][] parametros = new string[7][];
+        private Label Temperatura_Liga, TemperaturaAtual, Temperatura_Desliga, Posicoes, Maximo;
+        private Slider SliderTemperaturaLiga, SliderTemperaturaDesliga;
+        private Button Adicionar;
+        private CarouselView Lista_eventos;
+
+        public int CountData;
+        public string Tempo_D1_inicio;
+        public string Tempo_D1_fim;
+        public int Tempo_repeticao;
+        public int[] ArrayRepeticao;
 
         public PreHeat()
         {
@@ -509,6 +521,243 @@ namespace AppEvrimex.Pages
             ViewModelControle.flag_preHeat = false;
             await Navigation.PopModalAsync();
         }
+        protected override async void OnAppearing()
+        {
+        }
+
+        private sealed partial class dt
+        {
+            internal PreHeat root;
+            internal object[] parentValues;
+
+            /// <summary>
+            /// The font is given per platform. Android refers to the bundled .otf file followed by
+            /// the family name after '#', and iOS uses the family name alone.
+            /// </summary>
+            static string FontePlataforma()
+            {
+                var fonte = new OnPlatform<string>();
+                fonte.Platforms.Add(new On { Platform = new List<string> { "iOS" }, Value = "Neue Haas Grotesk Display Pro" });
+                fonte.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = "HaasGrotDisp-45Light.otf#Neue Haas Grotesk Display Pro" });
+                return fonte;
+            }
+
+            /// <summary>
+            /// Builds one schedule card. Each card gets its own NameScope, so the same control
+            /// names can be registered again in every card without clashing.
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                var layoutItem = new StackLayout
+                {
+                    HorizontalOptions = LayoutOptions.Center,
+                    Margin = new Thickness(15, 0, 15, 15)
+                };
+                var nameScope = new NameScope();
+                NameScope.SetNameScope(layoutItem, nameScope);
+
+                var frame = new Frame
+                {
+                    Margin = new Thickness(15, 0, 15, 15),
+                    BackgroundColor = Color.White,
+                    BorderColor = Color.FromRgb(207, 0, 14),
+                    CornerRadius = 10,
+                    HasShadow = true,
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Center
+                };
+                var conteudo = new StackLayout();
+
+                var lblHorario = new Label
+                {
+                    Text = "Horário de Funcionamento:",
+                    FontSize = 16,
+                    HorizontalOptions = LayoutOptions.Center,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    FontFamily = FontePlataforma()
+                };
+                conteudo.Children.Add(lblHorario);
+
+                var stackHorario = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Center,
+                    Spacing = 10,
+                    Margin = new Thickness(0, 10, 0, 0)
+                };
+
+                var lblDas = new Label
+                {
+                    Text = "Das: ",
+                    FontSize = 14,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    FontFamily = FontePlataforma()
+                };
+                stackHorario.Children.Add(lblDas);
+
+                var H1_init = new TimePicker
+                {
+                    StyleId = "H1_init",
+                    FontSize = 16,
+                    TextColor = Color.Black,
+                    Format = "HH:mm",
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center
+                };
+                ((INameScope)nameScope).RegisterName("H1_init", H1_init);
+                H1_init.SizeChanged += root.H1_init_SizeChanged;
+                // AutomationId is bound to Id_evento on every interactive control, so the shared
+                // handlers on root can tell which schedule raised the event.
+                H1_init.SetBinding(Element.AutomationIdProperty, "Id_evento");
+                // TimePicker.Time is a TimeSpan, so the bound H1_inicio value must convert to a
+                // TimeSpan for the binding to apply.
+                H1_init.SetBinding(TimePicker.TimeProperty, "H1_inicio");
+                H1_init.FontFamily = FontePlataforma();
+                stackHorario.Children.Add(H1_init);
+
+                var lblAs = new Label
+                {
+                    Text = "às",
+                    FontSize = 16,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    FontFamily = FontePlataforma()
+                };
+                stackHorario.Children.Add(lblAs);
+
+                var H1_end = new TimePicker
+                {
+                    StyleId = "H1_end",
+                    FontSize = 16,
+                    TextColor = Color.Black,
+                    Format = "HH:mm",
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center
+                };
+                ((INameScope)nameScope).RegisterName("H1_end", H1_end);
+                H1_end.SetBinding(Element.AutomationIdProperty, "Id_evento");
+                H1_end.SetBinding(TimePicker.TimeProperty, "H1_fim");
+                H1_end.SizeChanged += root.H1_end_SizeChanged;
+                H1_end.FontFamily = FontePlataforma();
+                stackHorario.Children.Add(H1_end);
+
+                conteudo.Children.Add(stackHorario);
+
+                var stackRepetir = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalOptions = LayoutOptions.Center,
+                    Margin = new Thickness(0, 10, 0, 0)
+                };
+
+                var lblRepetir = new Label
+                {
+                    Text = "Repetir: ",
+                    TextColor = Color.Black,
+                    FontSize = 16,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    VerticalOptions = LayoutOptions.Center,
+                    FontFamily = FontePlataforma()
+                };
+                stackRepetir.Children.Add(lblRepetir);
+
+                var Dias_da_semana = new Picker
+                {
+                    StyleId = "Dias_da_semana",
+                    Title = "Selecionar dias",
+                    FontSize = 16,
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Fill
+                };
+                ((INameScope)nameScope).RegisterName("Dias_da_semana", Dias_da_semana);
+                Dias_da_semana.SetBinding(Element.AutomationIdProperty, "Id_evento");
+                // The handler is attached before the binding and before the items are added, so it
+                // can also run while the card is being set up and not only when the user picks a
+                // day.
+                Dias_da_semana.SelectedIndexChanged += root.Dias_da_semana_SelectedIndexChanged;
+                // SelectedIndex is bound to Repeticao, so the order of the Items added below fixes
+                // what each stored number means. Reordering or inserting items changes the meaning
+                // of saved schedules.
+                Dias_da_semana.SetBinding(Picker.SelectedIndexProperty, "Repeticao");
+                Dias_da_semana.FontFamily = FontePlataforma();
+                Dias_da_semana.Items.Add("Segunda-feira");
+                Dias_da_semana.Items.Add("Terça-feira");
+                Dias_da_semana.Items.Add("Quarta-feira");
+                Dias_da_semana.Items.Add("Quinta-feira");
+                Dias_da_semana.Items.Add("Sexta-feira");
+                Dias_da_semana.Items.Add("Sábado");
+                Dias_da_semana.Items.Add("Domingo");
+                Dias_da_semana.Items.Add("Todos os dias da semana");
+                Dias_da_semana.Items.Add("Segunda a sexta");
+                Dias_da_semana.Items.Add("Segunda a sábado");
+                Dias_da_semana.Items.Add("Sábado e domingo");
+                stackRepetir.Children.Add(Dias_da_semana);
+
+                conteudo.Children.Add(stackRepetir);
+
+                var gridAcoes = new Grid
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    Margin = new Thickness(0, 10, 0, 0)
+                };
+                gridAcoes.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                // The star column takes the remaining width for the delete button, and the auto
+                // column keeps the switch at its natural size on the right.
+                gridAcoes.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                gridAcoes.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+                var stackExcluir = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    VerticalOptions = LayoutOptions.Center
+                };
+                Grid.SetColumn(stackExcluir, 0);
+
+                var Excluir = new ImageButton
+                {
+                    StyleId = "Excluir",
+                    Source = "Excluir.png",
+                    HorizontalOptions = LayoutOptions.Start,
+                    VerticalOptions = LayoutOptions.Center
+                };
+                ((INameScope)nameScope).RegisterName("Excluir", Excluir);
+                Excluir.SetBinding(Element.AutomationIdProperty, "Id_evento");
+                Excluir.Clicked += root.Excluir_Clicked;
+                stackExcluir.Children.Add(Excluir);
+                gridAcoes.Children.Add(stackExcluir);
+
+                var stackSwitch = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    VerticalOptions = LayoutOptions.Center
+                };
+                Grid.SetColumn(stackSwitch, 1);
+
+                var _switch2 = new Xamarin.Forms.Switch
+                {
+                    StyleId = "_switch2",
+                    HorizontalOptions = LayoutOptions.EndAndExpand
+                };
+                ((INameScope)nameScope).RegisterName("_switch2", _switch2);
+                _switch2.Toggled += root._switch2_Toggled;
+                _switch2.SetBinding(Element.AutomationIdProperty, "Id_evento");
+                // The switch binds to "switch_", not to Ligado, so its on/off state comes from
+                // whatever property of that name the bound item exposes.
+                _switch2.SetBinding(Xamarin.Forms.Switch.IsToggledProperty, "switch_");
+                _switch2.OnColor = Color.Green;
+                _switch2.ThumbColor = Color.White;
+                stackSwitch.Children.Add(_switch2);
+                gridAcoes.Children.Add(stackSwitch);
+
+                conteudo.Children.Add(gridAcoes);
+
+                frame.Content = conteudo;
+                layoutItem.Children.Add(frame);
+                return layoutItem;
+            }
+        }
+
         private void SliderTemperaturaDesliga_ValueChanged(object sender, ValueChangedEventArgs e)
         {
             if (!evento_salvo)

@@ -46,7 +46,7 @@ namespace AppEvrimex.Pages {
             RelativeLayout.SetWidthConstraint(background, Constraint.RelativeToParent(parent => parent.Width));
             RelativeLayout.SetHeightConstraint(background, Constraint.RelativeToParent(parent => parent.Height));
             background.Aspect = Aspect.AspectFill;
-            root.Children.Add(background);
+            ((System.Collections.Generic.ICollection<View>)root.Children).Add(background);
 
             ScrollView scroll = new ScrollView();
             RelativeLayout.SetWidthConstraint(scroll, Constraint.RelativeToParent(parent => parent.Width));
@@ -188,7 +188,7 @@ namespace AppEvrimex.Pages {
             content.Children.Add(Lista_eventos);
 
             scroll.Content = content;
-            root.Children.Add(scroll);
+            ((System.Collections.Generic.ICollection<View>)root.Children).Add(scroll);
             Content = root;
         }
 

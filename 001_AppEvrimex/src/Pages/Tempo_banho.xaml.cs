@@ -41,7 +41,7 @@ namespace AppEvrimex.Pages
             float _preco_gas = Preferences.Get("Preco_gas", (float)0);
 
             //CHAMANDO COMANDOS DO ESP
-            HttpResponseMessage resultado = await ClientESP.Current._GetConnectEsp("http://" + _ip + "/" + "tempo_banho" +
+            string resultado = await ClientESP.Current._GetConnectEsp("http://" + _ip + "/" + "tempo_banho" +
                     "/" + _min + "/" + toggled_todos + "/" + ativo + "/" + _seg + "/" + (int)_preco_agua + "/" + (int)_preco_gas);
         }
         public void check_ativo(object sender, CheckedChangedEventArgs e)

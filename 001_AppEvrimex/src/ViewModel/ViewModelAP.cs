@@ -23,6 +23,8 @@ namespace AppEvrimex.ViewModel
         public static bool alert = false;
         public static string AquecedorSSID = "ESP-Evrimex";
         public static string AquecedorPASS = "12345678";
+        // The heater's own access-point address; the start and the tests point it at the stand-in.
+        public static string AquecedorIP = Environment.GetEnvironmentVariable("EVRIMEX_AQUECEDOR_IP") ?? "192.168.4.1";
         private AppEvrimex.Pages.Detail Navigate_ { get => Application.Current.MainPage as AppEvrimex.Pages.Detail; }
         private bool _Visible_con = true;
         private static bool _IsEnabled_btnAP = false;
@@ -154,7 +156,7 @@ namespace AppEvrimex.ViewModel
             ChamaAutenticacao_direct = new Command(async () =>
             {
                 ViewModelControle.pre_heat = false;
-                Preferences.Set("IP", "192.168.4.1");
+                Preferences.Set("IP", AquecedorIP);
                 conectio_ap = false;
                 flag_tem = false;
                 flag = false;
@@ -172,7 +174,7 @@ namespace AppEvrimex.ViewModel
                     {
                         // The heater is told the selected model position before authentication
                         // starts, and only then does navigation proceed.
-                        await ClientESP.Current._GetConnectEsp("http://192.168.4.1/SSID:ESP-EVRIMEX:PASSWORD:12345678:MODELO:" + ModelosSalvos.Posicao_Modelo_atual + ":FIM");
+                        await ClientESP.Current._GetConnectEsp("http://" + AquecedorIP + "/SSID:ESP-EVRIMEX:PASSWORD:12345678:MODELO:" + ModelosSalvos.Posicao_Modelo_atual + ":FIM");
                         await Application.Current.MainPage.Navigation.PushAsync(new Pages.Service.Autenticacao("WifiDirect"));
                         await ClientESP.Current._getESP("monitor_user");
                         StopAp = false;
@@ -189,12 +191,12 @@ namespace AppEvrimex.ViewModel
                         // suffix.
                         if (cmd != null && cmd[17].Contains("null"))
                         {
-                            await ClientESP.Current._GetConnectEsp("http://192.168.4.1/ip:" + ip_cell + ":pri");
+                            await ClientESP.Current._GetConnectEsp("http://" + AquecedorIP + "/ip:" + ip_cell + ":pri");
                         }
                     }
                     else if (LastPageAp == "MasterPageToAp")
                     {
-                        await ClientESP.Current._GetConnectEsp("http://192.168.4.1/SSID:ESP-EVRIMEX:PASSWORD:12345678:MODELO:" + ModelosSalvos.Posicao_Modelo_atual + ":FIM");
+                        await ClientESP.Current._GetConnectEsp("http://" + AquecedorIP + "/SSID:ESP-EVRIMEX:PASSWORD:12345678:MODELO:" + ModelosSalvos.Posicao_Modelo_atual + ":FIM");
                         // This replaces the whole main page instead of pushing onto the navigation
                         // stack.
                         Application.Current.MainPage = new Detail();

@@ -9,7 +9,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows.Input;
-using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -276,7 +275,7 @@ namespace AppEvrimex.ViewModel
             if (networkSSID != null && networkPass != null )
             {
                  await PopupNavigation.Instance.PushAsync(new PopUpindicator("Conectando...          Isso pode demorar alguns minutos."), true);
-                await ClientESP.Current._GetConnectEsp($"http://192.168.4.1/SSID:{networkSSID}:PASSWORD:{networkPass}:MODELO:{ModelosSalvos.Posicao_Modelo_atual}:FIM");                
+                await ClientESP.Current._GetConnectEsp($"http://{ViewModelAP.AquecedorIP}/SSID:{networkSSID}:PASSWORD:{networkPass}:MODELO:{ModelosSalvos.Posicao_Modelo_atual}:FIM");                
                 millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();               
                 max_temp = millis + 30000;
                 await Task.Run(async () =>

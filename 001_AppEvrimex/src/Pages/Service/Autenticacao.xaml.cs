@@ -41,7 +41,7 @@ namespace AppEvrimex.Pages.Service
             // page's timer run.
             StopAuth = true;
             // Requests go to the heater's own access-point address during this step.
-            Preferences.Set("IP", "192.168.4.1");
+            Preferences.Set("IP", ViewModel.ViewModelAP.AquecedorIP);
             Device.StartTimer(TimeSpan.FromSeconds(2), () =>
             {
                 Task.Factory.StartNew(async () =>
@@ -112,7 +112,7 @@ namespace AppEvrimex.Pages.Service
         {
             var auth = DependencyService.Get<iPlataform>();
 #pragma warning disable CS0618 // Type or member is obsolete
-            Preferences.Set("IP", "192.168.4.1");
+            Preferences.Set("IP", ViewModel.ViewModelAP.AquecedorIP);
 
             serialNumber = serialText.Text;
 

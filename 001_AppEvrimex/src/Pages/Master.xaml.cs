@@ -8,7 +8,6 @@ using AppEvrimex.Model;
 namespace AppEvrimex.Pages
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[XamlFilePath("Pages/Master.xaml")]
 	public partial class Master : ContentPage
 	{
 		/// <summary>
