@@ -128,6 +128,15 @@ namespace Android.Stub
                 return lines;
             }
 
+            // As the platform's renderers do, every element on the screen is marked platform-enabled,
+            // which lets it measure itself and send its pending alerts.
+            if (phone.App?.MainPage != null)
+            {
+                Enable(phone.App.MainPage);
+                foreach (var modal in phone.App.MainPage.Navigation.ModalStack) Enable(modal);
+            }
+            foreach (var popup in PopupNavigation.Instance.PopupStack) Enable(popup);
+
             var page = Visible();
             if (page != shown)
             {
@@ -243,7 +252,6 @@ namespace Android.Stub
             var carousel = items as CarouselView;
             for (int i = 0; i < source.Count; i++)
             {
-                if (carousel != null && i != Math.Max(0, Math.Min(carousel.Position, source.Count - 1))) continue;
                 var item = source[i];
                 if (!views.TryGetValue(item, out var view))
                 {
@@ -252,7 +260,9 @@ namespace Android.Stub
                     view.BindingContext = item;
                     views[item] = view;
                 }
+                // A carousel keeps its other cards realised but shows only the current one.
                 Lay(view);
+                if (carousel != null && i != Math.Max(0, Math.Min(carousel.Position, source.Count - 1))) continue;
                 int first = lines.Count;
                 Walk(view, lines);
                 if (lines.Count == first) lines.Add(new ScreenLine { Text = "" });
@@ -261,8 +271,18 @@ namespace Android.Stub
             }
         }
 
+        static readonly System.Reflection.PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+
+        static void Enable(Element element)
+        {
+            if (element is VisualElement visual && !(bool)platformEnabled.GetValue(visual)) platformEnabled.SetValue(visual, true);
+            if (element is Page page && NavigationPage.GetTitleView(page) is View title) Enable(title);
+            foreach (var child in ((IElementController)element).LogicalChildren) Enable(child);
+        }
+
         static void Lay(View view)
         {
+            if (view != null) Enable(view);
             if (view == null || view.Bounds.Width == Width) return;
             var size = view.Measure(Width, double.PositiveInfinity, MeasureFlags.IncludeMargins);
             view.Layout(new Rectangle(0, 0, Width, Math.Max(size.Request.Height, 1)));
@@ -292,9 +312,14 @@ namespace Android.Stub
             {
                 if (p.Length < 2) return null;
                 if (int.TryParse(p[1], out var n)) return Line(n);
+                // "palavra#2" names the second such line.
                 var word = p[1].Replace('_', ' ');
-                return Lines.FirstOrDefault(l => l.Text.Contains(word, StringComparison.OrdinalIgnoreCase) && (p[0] == "tocar" ? l.Tap != null : l.Element != null && !(l.Element is Label)))
-                    ?? Lines.FirstOrDefault(l => l.Text.Contains(word, StringComparison.OrdinalIgnoreCase));
+                int k = 1, hash = word.LastIndexOf('#');
+                if (hash > 0 && int.TryParse(word.Substring(hash + 1), out k)) word = word.Substring(0, hash); else k = 1;
+                var found = Lines.Where(l => l.Text.Contains(word, StringComparison.OrdinalIgnoreCase) || l.Text.Contains(p[1].Split('#')[0], StringComparison.OrdinalIgnoreCase)).ToList();
+                var touchable = found.Where(l => p[0] == "tocar" ? l.Tap != null : l.Element != null && !(l.Element is Label)).ToList();
+                var list = touchable.Count > 0 ? touchable : found;
+                return k >= 1 && k <= list.Count ? list[k - 1] : null;
             }
             string Rest() => p.Length > 2 ? p[2] : "";
             var line = Target();
@@ -315,6 +340,10 @@ namespace Android.Stub
                 case "hora":
                     if (!(line?.Element is TimePicker time) || !TimeSpan.TryParse(Rest(), out var t)) return "use: hora <linha> HH:mm";
                     time.Time = t;
+                    // The picker's width follows the time it shows, so it is laid out anew.
+                    var bounds = time.Bounds;
+                    time.Layout(new Rectangle(bounds.X, bounds.Y, bounds.Width + 1, bounds.Height));
+                    time.Layout(bounds);
                     return null;
                 case "deslizar":
                     if (!(line?.Element is Slider slider) || !double.TryParse(Rest(), out var v)) return "use: deslizar <linha> <valor>";

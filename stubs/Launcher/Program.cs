@@ -20,7 +20,7 @@ new Thread(() =>
     {
         line = line.Trim();
         if (line == "sair") break;
-        if (line == "tela") { Console.WriteLine(phone.Screen.Text); continue; }
+        if (line == "tela") { Console.WriteLine(phone.Screen.Text + "\n#ok"); continue; }
         // "esperar <texto>" waits (up to a minute and a half) until the screen or a notice shows it.
         if (line.StartsWith("esperar "))
         {

@@ -49,21 +49,20 @@ namespace AppEvrimex.Tests
             return arquivo;
         }
 
-        public Telefone(string preferencias = null, string wifi = null, string semEndereco = null)
+        public Telefone(string preferencias = null, string wifi = null, bool semEndereco = false)
         {
             Preferencias = preferencias ?? Path.GetTempFileName();
             if (preferencias == null) File.Delete(Preferencias);
             var launcher = Path.Combine(Path.GetDirectoryName(typeof(Telefone).Assembly.Location), "Launcher.dll");
             var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-            if (semEndereco != null)
+            if (semEndereco)
             {
-                // The phone's name maps to no LAN address: a private mount of another hosts file.
-                File.WriteAllText(semEndereco, "127.0.0.1 localhost\n127.0.1.1 " + Environment.MachineName + "\n");
+                // A phone whose Wi-Fi holds no LAN address: a network of its own, where its name
+                // maps to no LAN address either.
+                var hosts = Path.GetTempFileName();
+                File.WriteAllText(hosts, "127.0.0.1 localhost\n127.0.1.1 " + Environment.MachineName + "\n");
                 info.FileName = "unshare";
-                info.ArgumentList.Add("-m");
-                info.ArgumentList.Add("sh");
-                info.ArgumentList.Add("-c");
-                info.ArgumentList.Add($"mount --bind {semEndereco} /etc/hosts && exec dotnet {launcher}");
+                foreach (var a in new[] { "-n", "-m", "sh", "-c", $"mount --bind {hosts} /etc/hosts && exec dotnet {launcher}" }) info.ArgumentList.Add(a);
             }
             else info.ArgumentList.Add(launcher);
             info.Environment["EVRIMEX_PREFS"] = Preferencias;
@@ -101,13 +100,13 @@ namespace AppEvrimex.Tests
 
         public void Tocar(string alvo)
         {
-            Esperar(alvo);
+            Esperar(alvo.Split('#')[0]);
             Ok(Comando("tocar " + alvo.Replace(' ', '_')));
         }
 
         public void Digitar(string alvo, string texto)
         {
-            Esperar(alvo);
+            Esperar(alvo.Split('#')[0]);
             Ok(Comando($"digitar {alvo.Replace(' ', '_')} {texto}"));
         }
 
@@ -116,7 +115,6 @@ namespace AppEvrimex.Tests
         public string Tela()
         {
             Comando("tela");
-            Thread.Sleep(300);
             return Ultimas();
         }
 

@@ -1,0 +1,52 @@
+using Xunit;
+
+namespace AppEvrimex.Tests
+{
+    /// <summary>Pre-heat from the control page: the schedule and the single cycle.</summary>
+    public class PreAquecimento
+    {
+        [Fact]
+        public void Agendamento_e_salvo_no_aquecedor_e_volta_ao_reabrir()
+        {
+            var aquecedor = Telefone.NovoAquecedor();
+            using var tel = new Telefone(Telefone.Pareado());
+            tel.Esperar(" 41");
+            tel.Tocar("preheat_agendamento.png");
+            tel.Esperar("Eventos Programados");
+            tel.Tocar("[+]");
+            tel.Esperar("cartão 1/1");
+            tel.Ok(tel.Comando("hora hora#1 06:30"));
+            tel.Ok(tel.Comando("hora hora#2 07:00"));
+            tel.Ok(tel.Comando("escolher lista 1"));
+            tel.Tocar("chave");
+            tel.Ok(tel.Comando("deslizar deslizante#2 38"));
+            tel.Ok(tel.Comando("deslizar deslizante#1 33"));
+            tel.Tocar("Salvar");
+            tel.Esperar("Eventos salvos com sucesso!");
+            Assert.Equal("380/50/50/6,3,1,t1;7,0,1,t2,1;", aquecedor.Agenda);
+
+            tel.Esperar("== Controle");
+            tel.Tocar("preheat_agendamento.png");
+            tel.Esperar("Eventos Programados");
+            tel.Esperar("hora: 06:30");
+            tel.Esperar("hora: 07:00");
+            tel.Esperar("lista: Segunda-feira");
+            tel.Esperar("(ligado) chave");
+        }
+
+        [Fact]
+        public void Ciclo_unico_liga_no_aquecedor_e_desliga_no_segundo_toque()
+        {
+            var aquecedor = Telefone.NovoAquecedor();
+            using var tel = new Telefone(Telefone.Pareado());
+            tel.Esperar(" 41");
+            tel.Tocar("ciclo_unico.png");
+            // Five degrees under the heater's 41 °C, in tenths.
+            tel.Esperar("(girando)");
+            Assert.Contains("pre_heat_ciclo_unico/360/50/50", aquecedor.Recebidos);
+            tel.Tocar("ciclo_unico.png");
+            tel.Esperar("Ciclo único desativado");
+            Assert.Contains("pre_heat_off_ciclo_unico/", aquecedor.Recebidos);
+        }
+    }
+}
