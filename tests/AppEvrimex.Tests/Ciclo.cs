@@ -79,12 +79,9 @@ namespace AppEvrimex.Tests
         [Fact]
         public void Senha_errada_da_rede_de_casa_pede_conexao_manual()
         {
-            var aquecedor = Telefone.NovoAquecedor();
+            Telefone.NovoAquecedor();
             using var tel = new Telefone();
-            tel.AteAutenticacao();
-            tel.Digitar("Número serial", aquecedor.Serial);
-            tel.Tocar("Autenticar");
-            tel.Esperar("Etapa 5/5");
+            tel.AteSenhaDaRede();
             tel.Digitar("campo", "errada");
             tel.Tocar("Conectar");
             tel.Esperar("Conexão Manual!");

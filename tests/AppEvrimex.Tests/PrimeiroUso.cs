@@ -12,10 +12,7 @@ namespace AppEvrimex.Tests
         {
             var aquecedor = Telefone.NovoAquecedor();
             using var tel = new Telefone();
-            tel.AteAutenticacao();
-            tel.Digitar("Número serial", aquecedor.Serial);
-            tel.Tocar("Autenticar");
-            tel.Esperar("Etapa 5/5");
+            tel.AteSenhaDaRede();
             tel.Digitar("campo", "senha123");
             tel.Tocar("Conectar");
             tel.Esperar("== Controle");

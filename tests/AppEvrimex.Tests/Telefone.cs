@@ -140,6 +140,15 @@ namespace AppEvrimex.Tests
             Esperar("Autenticar com o aquecedor");
         }
 
+        /// <summary>Goes on to the home network's password, the serial number typed.</summary>
+        public void AteSenhaDaRede()
+        {
+            AteAutenticacao();
+            Digitar("Número serial", Aquecedor.Serial);
+            Tocar("Autenticar");
+            Esperar("Etapa 5/5");
+        }
+
         public void Menu(string item)
         {
             Ok(Comando("menu"));
