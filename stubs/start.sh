@@ -8,8 +8,8 @@ dotnet build stubs/Launcher -v q -nologo
 dotnet build stubs/Heater -v q -nologo
 FIFO=/tmp/evrimex-aquecedor
 [ -p $FIFO ] || mkfifo $FIFO
-stubs/lan.sh bash -c "tail -f $FIFO | dotnet stubs/Heater/bin/Debug/net10.0/Heater.dll --listen 192.168.43.50:80" > $FIFO.log 2>&1 &
+setsid stubs/lan.sh bash -c "while true; do cat $FIFO; done | dotnet stubs/Heater/bin/Debug/net10.0/Heater.dll --listen 192.168.43.50:80" > $FIFO.log 2>&1 &
 HEATER=$!
-trap 'kill $HEATER 2>/dev/null; pkill -f "Heater.dll --listen 192.168.43.50:80" || true' EXIT
+trap 'kill -- -$HEATER 2>/dev/null || true' EXIT
 sleep 2
 EVRIMEX_AQUECEDOR_IP=192.168.43.50 stubs/lan.sh dotnet stubs/Launcher/bin/Debug/net10.0/Launcher.dll
