@@ -37,6 +37,7 @@ namespace HeaterStandIn
         public int BanhoMin, BanhoSeg, PrecoAgua, PrecoGas;
         public bool TodosBanhos, UmBanho;
         public bool PreAquecimentoDisponivel = true;
+        public int SinalWifi = -55;              // dBm
         public string Agenda = "0/0/0/0,0,9,t1;0,0,9,t2,0;";
         DateTime cicloUnicoAte;
         TimeSpan relogio = TimeSpan.Zero;        // heater clock minus UTC, set by pre_heat_set_date_time
@@ -67,6 +68,7 @@ namespace HeaterStandIn
         }
 
         double Entrada => 25.0;
+        double PotenciaMaxima => Modelo % 8 == 3 || Modelo % 8 == 4 ? 540 : 350;   // kcal/min
         double Saida => Chama ? 32 + Passo : Entrada;
 
         public void Start(params string[] addresses)
@@ -160,7 +162,7 @@ namespace HeaterStandIn
             f[6] = i(Entrada * 10);
             f[7] = i(Saida * 10);
             f[8] = i(Entrada * 10);
-            f[9] = i((Modelo % 8 == 3 || Modelo % 8 == 4 ? 540 : 350) * 100 / 10.0);
+            f[9] = i(PotenciaMaxima * 10);
             f[10] = i(Entrada * 100);
             f[11] = i(Saida * 100);
             f[12] = i(Vazao * 100);
@@ -186,7 +188,7 @@ namespace HeaterStandIn
             f[34] = PrecoGas.ToString();
             f[35] = PreAquecimentoDisponivel ? "1" : "0";
             f[36] = EstadoPreAquecimento().ToString();
-            f[37] = "-55";
+            f[37] = SinalWifi.ToString();
             return string.Join(",", f);
         }
 
@@ -286,7 +288,7 @@ namespace HeaterStandIn
             int porcento = autoTesteInicio == null ? 0 : Math.Min(100, (int)(DateTime.UtcNow - autoTesteInicio.Value).TotalSeconds * 5);
             string resultado = porcento < 100 ? "9" : Falha != 0 ? "0" : autoTesteVazaoMax >= VazaoAcionamento ? "1" : "2";
             string i(double v) => ((int)Math.Round(v)).ToString(CultureInfo.InvariantCulture);
-            return string.Join(",", porcento, resultado, "_", i(Chama ? 35000 * porcento / 100.0 : 0), "35000", "_", i(Vazao * 100), i(VazaoAcionamento * 100), Chama ? "450" : "0");
+            return string.Join(",", porcento, resultado, "_", i(Chama ? PotenciaMaxima * porcento : 0), i(PotenciaMaxima * 100), "_", i(Vazao * 100), i(VazaoAcionamento * 100), Chama ? "450" : "0");
         }
 
         /// <summary>What a person does at the heater; returns what the heater's display would say.</summary>

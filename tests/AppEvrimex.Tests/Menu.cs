@@ -196,6 +196,8 @@ namespace AppEvrimex.Tests
             tel.Esperar("Ao usar este aplicativo");
             tel.Tocar("Voltar");
             tel.Esperar("== Controle");
+            // The new control page still offers pre-heat, as the heater said at the start.
+            tel.Esperar("Pré-Aquecimento");
         }
 
         [Fact]

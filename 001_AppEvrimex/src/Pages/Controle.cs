@@ -23,6 +23,9 @@ namespace AppEvrimex.Pages
             InitializeComponent();
             var viewModel = new ViewModelControle();
             BindingContext = viewModel;
+            // The view model tells "Visible" only once per pairing, so a later control page starts
+            // from what the heater said then.
+            btn_Pre_heat.IsVisible = flag;
 
             // "Visible" comes once the heater says whether pre-heat is available.
             MessagingCenter.Subscribe<ViewModelControle>(this, "Visible", sender =>
@@ -37,7 +40,7 @@ namespace AppEvrimex.Pages
                     return true;
                 }), viewModel);
 
-            // When a bath starts and bath monitoring is not set up, the bath-time popup is offered.
+            // When a bath starts with bath times set but neither bath option on, the bath-time popup is offered.
             viewModel.PropertyChanged += async (sender, e) =>
             {
                 if (e.PropertyName != nameof(ViewModelControle.Chama)) return;
