@@ -1,3 +1,4 @@
+using System.Threading;
 using Xunit;
 
 namespace AppEvrimex.Tests
@@ -21,11 +22,16 @@ namespace AppEvrimex.Tests
             tel.Tocar("chave");
             tel.Ok(tel.Comando("deslizar deslizante#2 38"));
             tel.Ok(tel.Comando("deslizar deslizante#1 33"));
+            // Longer on the page than its opening wait (5 s) and a poll tick (2 s).
+            Thread.Sleep(8000);
             tel.Tocar("Salvar");
             tel.Esperar("Eventos salvos com sucesso!");
             Assert.Equal("380/50/50/6,3,1,t1;7,0,1,t2,1;", aquecedor.Agenda);
 
             tel.Esperar("== Controle");
+            // The control page follows the heater again.
+            aquecedor.Console("agua 6");
+            tel.Esperar("EM USO");
             tel.Tocar("preheat_agendamento.png");
             tel.Esperar("Eventos Programados");
             tel.Esperar("hora: 06:30");

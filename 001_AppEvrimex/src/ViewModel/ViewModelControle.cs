@@ -229,10 +229,10 @@ namespace AppEvrimex.ViewModel
                 }
             }
             //verifica se tem conexão
-            if (millis > millis_temp && ViewModelControle.Return_1 == false)
+            if (millis > millis_temp && ViewModelControle.Return_1 == false && flag_preHeat == false)
             {
                 // Set before the request so that other ticks and commands stay out until
-                // time_out_return1 releases it.
+                // time_out_return1 releases it. A tick paused by flag_preHeat takes no lock.
                 ViewModelControle.Return_1 = true;
                         try
                         {
