@@ -147,11 +147,13 @@ namespace Android.Widget
     public class Toast
     {
         readonly string text;
-        Toast(string text) => this.text = text;
+        readonly ToastLength duration;
+        Toast(string text, ToastLength duration) { this.text = text; this.duration = duration; }
 
-        public static Toast MakeText(Android.Content.Context context, string text, ToastLength duration) => new Toast(text);
+        public static Toast MakeText(Android.Content.Context context, string text, ToastLength duration) => new Toast(text, duration);
 
-        public void Show() => Phone.Current.ShowToast(text);
+        // Android removes a toast after its length: Long 3.5 s, Short 2 s.
+        public void Show() => Phone.Current.ShowToast(text, TimeSpan.FromSeconds(duration == ToastLength.Long ? 3.5 : 2));
     }
 }
 

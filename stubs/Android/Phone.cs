@@ -26,6 +26,8 @@ namespace Android.Stub
     {
         public static Phone Current { get; private set; } = new Phone();
         public const string AndroidVersion = "9";
+        /// <summary>The phone is set to Portuguese (Brazil).</summary>
+        public const string Locale = "pt-BR";
 
         public MainLoop Loop { get; } = new MainLoop();
         public Screen Screen { get; }
@@ -40,7 +42,8 @@ namespace Android.Stub
         /// <summary>Android's own screen over the app: "wifi", "location", "browser", "share", or null.</summary>
         public string SystemScreen { get; private set; }
         public string SystemScreenText { get; private set; }
-        public List<string> Toasts { get; } = new List<string>();
+        /// <summary>Each toast with the time it leaves the screen.</summary>
+        public List<(string Text, DateTime Until)> Toasts { get; } = new List<(string, DateTime)>();
         public AlertArguments Alert { get; private set; }
         public TaskCompletionSource<bool> PermissionPrompt { get; private set; }
         public event Action<string> Printed;
@@ -111,9 +114,9 @@ namespace Android.Stub
             Screen.Changed();
         }
 
-        public void ShowToast(string text)
+        public void ShowToast(string text, TimeSpan length)
         {
-            lock (Toasts) Toasts.Add(text);
+            lock (Toasts) Toasts.Add((text, DateTime.UtcNow + length));
             Print("TOAST: " + text, true);
         }
 

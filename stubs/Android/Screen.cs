@@ -153,7 +153,10 @@ namespace Android.Stub
             if (title != null && page.Parent is NavigationPage) Walk(title, lines);
             if (page is ContentPage content && content.Content != null) Walk(content.Content, lines);
             lock (phone.Toasts)
-                foreach (var t in phone.Toasts.Skip(Math.Max(0, phone.Toasts.Count - 2))) Add("(toast) " + t);
+            {
+                phone.Toasts.RemoveAll(t => t.Until <= DateTime.UtcNow);
+                foreach (var t in phone.Toasts.Skip(Math.Max(0, phone.Toasts.Count - 2))) Add("(toast) " + t.Text);
+            }
             return lines;
         }
 

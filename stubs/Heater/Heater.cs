@@ -45,7 +45,8 @@ namespace HeaterStandIn
         DateTime relogioAcertado = DateTime.UtcNow;
         DateTime? autoTesteInicio;
         double autoTesteVazaoMax;
-        DateTime chamaDesde;
+        DateTime chamaDesde, medidoEm;
+        double litrosBanho, kcalBanho;
         public readonly List<string> Falhas = new List<string>();   // status line kept per fault, newest first
         public readonly List<string> Usos = new List<string>();     // one record per bath, newest first
         public readonly List<string> Recebidos = new List<string>(); // commands received, oldest first
@@ -110,19 +111,28 @@ namespace HeaterStandIn
         /// ignition flow; puts it out below the flow to stay lit. Each bath leaves a usage record.</summary>
         void Atualiza()
         {
+            // A bath's water, and the energy it took up, add up over the seconds the flame is lit.
+            var agora = DateTime.UtcNow;
+            if (Chama)
+            {
+                double litros = Vazao * (agora - medidoEm).TotalMinutes;
+                litrosBanho += litros;
+                kcalBanho += litros * (Saida - Entrada);
+            }
+            medidoEm = agora;
             bool podeAcender = Ligado && Falha == 0;
             if (!Chama && podeAcender && Vazao >= VazaoAcionamento)
             {
                 Chama = true;
                 Ignicoes++;
-                chamaDesde = DateTime.UtcNow;
+                chamaDesde = agora;
+                litrosBanho = kcalBanho = 0;
             }
             else if (Chama && (!podeAcender || Vazao < VazaoDesligamento))
             {
-                var minutos = (DateTime.UtcNow - chamaDesde).TotalMinutes;
-                double litros = Math.Round(Math.Max(Vazao, VazaoDesligamento) * minutos, 1);
+                var minutos = (agora - chamaDesde).TotalMinutes;
                 Usos.Insert(0, string.Format(CultureInfo.InvariantCulture, "{0:dd/MM HH:mm} ({1:0} s),{2},{3:0},{4:0.00}",
-                    Agora() - TimeSpan.FromMinutes(minutos), minutos * 60, (int)Saida, litros, litros * (Saida - Entrada)));
+                    Agora() - TimeSpan.FromMinutes(minutos), minutos * 60, (int)Saida, Math.Round(litrosBanho, 1), kcalBanho));
                 Chama = false;
             }
             if (autoTesteInicio != null) autoTesteVazaoMax = Math.Max(autoTesteVazaoMax, Vazao);
@@ -162,7 +172,7 @@ namespace HeaterStandIn
             f[6] = i(Entrada * 10);
             f[7] = i(Saida * 10);
             f[8] = i(Entrada * 10);
-            f[9] = i(PotenciaMaxima * 10);
+            f[9] = i(PotenciaMaxima * 100);
             f[10] = i(Entrada * 100);
             f[11] = i(Saida * 100);
             f[12] = i(Vazao * 100);
@@ -301,6 +311,7 @@ namespace HeaterStandIn
                 switch (p[0])
                 {
                     case "agua":
+                        Atualiza();
                         Vazao = double.Parse(p[1], CultureInfo.InvariantCulture);
                         break;
                     case "falha":

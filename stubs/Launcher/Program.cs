@@ -1,6 +1,7 @@
 // Stand-in for Android's launcher: does what Android does to start the app (create
 // MainActivity, call OnCreate, run the main loop) and hands the console to the phone screen.
 using System;
+using System.Globalization;
 using System.Threading;
 using Android.Stub;
 
@@ -11,6 +12,8 @@ phone.Screen.Redrawn += text => Console.WriteLine("\n" + text + "\n> ");
 phone.Closed += () => closed.Set();
 Console.WriteLine("Comandos (N: número da linha, ou uma palavra dela): tocar N | digitar N texto | escolher N opção | hora N HH:mm | deslizar N valor | cartao N | fora | menu | voltar | wifi rede senha | desconectar | localizacao on|off | fundo | abrir | tela | esperar texto | sair");
 
+// Android gives the app the device's locale as its culture, on every thread.
+CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo(Phone.Locale);
 phone.OnMain(() => new AppEvrimex.Droid.MainActivity().PerformCreate(null));
 
 new Thread(() =>

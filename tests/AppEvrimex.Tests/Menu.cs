@@ -36,6 +36,7 @@ namespace AppEvrimex.Tests
             var aquecedor = Telefone.NovoAquecedor();
             using var tel = Pareado();
             tel.Menu("Modo de depuração");
+            tel.Esperar("= 540");
             tel.Tocar("Auto Teste");
             tel.Tocar("Iniciar");
             tel.Esperar("O aparelho deve estar com a tampa fechada");
@@ -44,6 +45,8 @@ namespace AppEvrimex.Tests
             tel.Esperar("Abra o fluxo de água no máximo.");
             tel.Esperar("Teste Concluído.");
             tel.Esperar("<imagem OK.png>");
+            // The same maximum power as on the diagnostics page.
+            tel.Esperar("Pot. Max.: 540 kcal/min");
             Assert.Contains("exaust", aquecedor.Recebidos);
         }
 
@@ -51,12 +54,14 @@ namespace AppEvrimex.Tests
         public void Historico_de_uso_lista_os_banhos_do_aquecedor()
         {
             var aquecedor = Telefone.NovoAquecedor();
-            aquecedor.Console("agua 6");
-            Thread.Sleep(1500);
+            aquecedor.Console("agua 12");
+            Thread.Sleep(5000);
             aquecedor.Console("agua 0");
             using var tel = Pareado();
             tel.Menu("Histórico de uso");
             tel.Esperar("Temperatura: 40 °C");
+            // 12 l/min for 5 s.
+            tel.Esperar("Volume: 1 l");
         }
 
         [Fact]
@@ -169,11 +174,13 @@ namespace AppEvrimex.Tests
             tel.Esperar("campo: 0");
             tel.Digitar("campo#1", "10");
             tel.Digitar("campo#2", "30");
-            tel.Digitar("campo#3", "4.5");
+            // Prices as the "X,XX" mask shows them, on a phone in pt-BR.
+            tel.Digitar("campo#3", "4,75");
+            tel.Digitar("campo#4", "3,50");
             tel.Tocar("Salvar");
             tel.Esperar("Valores Salvos!");
-            Assert.Contains("tempo_banho/10/False/False/30/450/0", aquecedor.Recebidos);
-            Assert.Equal(450, aquecedor.PrecoAgua);
+            Assert.Contains("tempo_banho/10/False/False/30/475/350", aquecedor.Recebidos);
+            Assert.Equal(350, aquecedor.PrecoGas);
         }
 
         [Fact]
