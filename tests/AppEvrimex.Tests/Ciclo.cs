@@ -32,6 +32,8 @@ namespace AppEvrimex.Tests
             tel.Esperar(" 41");
             tel.Tocar("imagem LOCK3.png");
             tel.Esperar("LOCK2.png");
+            // At a person's pace: the heater's answer (priority held, ramp to 40 °C) shows first.
+            tel.Esperar(" 40");
             tel.Ok(tel.Comando("fundo"));
             ControleTestes.Aguarda(() => aquecedor.Prioridade == "null");
             int acertos = aquecedor.Recebidos.Count(c => c.StartsWith("pre_heat_set_date_time/"));

@@ -24,6 +24,8 @@ namespace AppEvrimex.Tests
             Aguarda(() => !aquecedor.Ligado);
             tel.Tocar("imagem POWER.png");
             Aguarda(() => aquecedor.Ligado);
+            // At a person's pace: the heater's reply is on the screen before the next touch.
+            tel.Esperar(" 41");
 
             // Taking priority ramps the temperature to the favourite, 40 °C by default.
             tel.Tocar("imagem LOCK3.png");

@@ -151,6 +151,8 @@ namespace AppEvrimex.Tests
 
         public void Menu(string item)
         {
+            // At a person's pace: a page picked from the menu closes the menu 100 ms after it shows.
+            Thread.Sleep(300);
             Ok(Comando("menu"));
             Esperar(item);
             Tocar(item);
