@@ -174,12 +174,12 @@ namespace AppEvrimex.Tests
             tel.Esperar("campo: 0");
             tel.Digitar("campo#1", "10");
             tel.Digitar("campo#2", "30");
-            // Prices as the "X,XX" mask shows them, on a phone in pt-BR.
-            tel.Digitar("campo#3", "4,75");
+            // Prices as the "X,XX" mask shows them, on a phone in pt-BR; 4,99 is 499 cents, not 498.
+            tel.Digitar("campo#3", "4,99");
             tel.Digitar("campo#4", "3,50");
             tel.Tocar("Salvar");
             tel.Esperar("Valores Salvos!");
-            Assert.Contains("tempo_banho/10/False/False/30/475/350", aquecedor.Recebidos);
+            Assert.Contains("tempo_banho/10/False/False/30/499/350", aquecedor.Recebidos);
             Assert.Equal(350, aquecedor.PrecoGas);
         }
 

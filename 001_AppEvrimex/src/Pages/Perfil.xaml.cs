@@ -195,7 +195,7 @@ namespace AppEvrimex.Pages
             try
             {
                 // On an empty or unparsable entry the previous preco_agua is kept and sent again.
-                preco_agua = float.Parse(Preco_agua) * 100;
+                preco_agua = (float)Math.Round(float.Parse(Preco_agua) * 100);
             }
             catch
             {
@@ -205,7 +205,7 @@ namespace AppEvrimex.Pages
             {
                 // Parsing follows the phone's culture, so "5,25" reads as 5.25 only where comma is
                 // the decimal separator.
-                preco_gas = float.Parse(Preco_gas) * 100;
+                preco_gas = (float)Math.Round(float.Parse(Preco_gas) * 100);
             }
             catch
             {
@@ -226,8 +226,8 @@ namespace AppEvrimex.Pages
             {
             }
 
-                // Prices are truncated to int in the URL; booleans go as "True"/"False", and empty
-                // minute or step fields leave an empty path segment.
+                // Prices are whole cents, rounded when parsed (4.99f * 100 is just under 499); booleans
+                // go as "True"/"False", and empty minute or step fields leave an empty path segment.
                 await ClientESP.Current._GetConnectEsp($"http://{ip}/tempo_banho/{entry_min.Text}/{toggled_Todos}/{toggled_Um}/{entry_seg_decre.Text}/{(int)preco_agua}/{(int)preco_gas}");
                 service_salvar.AlertShow("Valores Salvos!");
         }

@@ -36,7 +36,7 @@ namespace AppEvrimex.Pages
             // Booleans go into the URL as "True" or "False".
             bool toggled_todos = Preferences.Get("Toggled_Todos", false);
 
-            // Prices are sent as whole numbers: the cast truncates, so 4.99 goes out as 4.
+            // Prices are kept in whole cents (Perfil rounds them), so the cast loses nothing.
             float _preco_agua = Preferences.Get("Preco_agua", (float)0);
             float _preco_gas = Preferences.Get("Preco_gas", (float)0);
 
