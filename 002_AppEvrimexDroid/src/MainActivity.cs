@@ -45,7 +45,7 @@ namespace AppEvrimex.Droid
             {
                 try
                 {
-                    var networkCallback = new NetworkCallback();
+                    var networkCallback = this;
                     base.OnAvailable(network);
                     NetworkAvailable?.Invoke(network);
                     ConnectivityManager cm = (ConnectivityManager)Android.App.Application.Context.GetSystemService(Context.ConnectivityService);
@@ -67,7 +67,7 @@ namespace AppEvrimex.Droid
             {
                 try
                 {
-                    var networkCallback = new NetworkCallback();
+                    var networkCallback = this;
                     ConnectivityManager cm = (ConnectivityManager)Android.App.Application.Context.GetSystemService(Context.ConnectivityService);
 
                     base.OnUnavailable();
@@ -86,7 +86,7 @@ namespace AppEvrimex.Droid
             {
                 try
                 {
-                    var networkCallback = new NetworkCallback();
+                    var networkCallback = this;
                     base.OnLost(network);
                     ConnectivityManager cm = (ConnectivityManager)Android.App.Application.Context.GetSystemService(Context.ConnectivityService);
                     // Passing null removes the binding, so traffic goes back to the system's
@@ -137,6 +137,15 @@ namespace AppEvrimex.Droid
             {
 
             }
+        }
+
+        /// <summary>
+        /// The receiver registered in OnCreate goes with the activity.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            Android.App.Application.Context.UnregisterReceiver(wifiReceiver);
+            base.OnDestroy();
         }
 
         /// <summary>

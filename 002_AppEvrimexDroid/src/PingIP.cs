@@ -115,12 +115,10 @@ namespace AppEvrimex.Droid
             }
             else
             {
-                // The scan threads start before the subscription below exists. A host found in the
-                // first moments sends "Connect" with no listener yet.
-                Inicio();
-
                 // Each reachable host is checked about 1 s after it answers, unless a match has
-                // already stopped the search.
+                // already stopped the search. One subscription serves every run, and it exists
+                // before the scan threads start.
+                MessagingCenter.Unsubscribe<PingIP, string>(this, "Connect");
                 MessagingCenter.Subscribe<PingIP, string>(this, "Connect", async (sender, arg) =>
                 {
                     if (ViewModelControle.Stopbusc == false)
@@ -129,13 +127,15 @@ namespace AppEvrimex.Droid
                         ESP(arg);
                     }
                 });
+
+                Inicio();
             }
         }
 
         /// <summary>
-        /// Asks the platform for the phone's IPv4 address until it starts with 192.168. Only null
-        /// replies count toward the limit of ten. If every reply is null, the result stays
-        /// {"0","0","0","0"}.
+        /// Asks the platform for the phone's IPv4 address until it starts with 192.168, at most ten
+        /// times; after that the last address is used as it is. If every reply is null, the
+        /// result stays {"0","0","0","0"}.
         /// </summary>
         public string[] GetIp()
         {
@@ -149,6 +149,7 @@ namespace AppEvrimex.Droid
                 if (ipEndereco != null)
                 {
                     ip = ipEndereco.Split('.');
+                    loop += 1;
                 }
                 else
                 {
@@ -305,12 +306,12 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP_seq);
                     }
                 }
-                // Runs whether the loop finished or stopped early. An exception skips it, so that
-                // thread is never counted.
-                request += 1;
+                // Runs whether the loop finished, stopped early or failed, so every thread is
+                // counted.
+                Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { };
+            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -336,10 +337,10 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP_seq);
                     }
                 }
-                request += 1;
+                Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { };
+            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -365,10 +366,10 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP_seq);
                     }
                 }
-                request += 1;
+                Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { };
+            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -394,10 +395,10 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP_seq);
                     }
                 }
-                request += 1;
+                Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { };
+            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -426,10 +427,10 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP_seq);
                     }
                 }
-                request += 1;
+                Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { };
+            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -448,10 +449,10 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP);
                     }
                 }
-                request += 1;
+                Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { };
+            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         public void Ip_50_100()
@@ -467,10 +468,10 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP);
                     }
                 }
-                request += 1;
+                Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { };
+            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         public void Ip_100_150()
@@ -486,10 +487,10 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP);
                     }
                 }
-                request += 1;
+                Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { };
+            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         public void Ip_150_200()
@@ -505,10 +506,10 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP);
                     }
                 }
-                request += 1;
+                Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { };
+            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         public void Ip_200_254()
@@ -525,10 +526,10 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP);
                     }
                 }
-                request += 1;
+                Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { };
+            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -539,7 +540,8 @@ namespace AppEvrimex.Droid
         {
             AppEvrimex.Model.iPlataform iPlataform = DependencyService.Get<AppEvrimex.Model.iPlataform>();
 
-            if (instances == 0 && request >= 5)
+            // Only the call that takes the count of five back to zero goes on.
+            if (instances == 0 && request >= 5 && Interlocked.Exchange(ref request, 0) >= 5)
             {
                 if (verifica < 0) 
                 {

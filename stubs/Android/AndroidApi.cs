@@ -108,6 +108,8 @@ namespace Android.Content
             return null;
         }
 
+        public void UnregisterReceiver(BroadcastReceiver receiver) => Phone.Current.Unregister(receiver);
+
         /// <summary>Android's own screens (Wi-Fi and location settings) open over the app.</summary>
         public void StartActivity(Intent intent) => Phone.Current.OpenSystemScreen(intent.Action);
     }
@@ -129,6 +131,7 @@ namespace Android.App
     public class Activity : Android.Content.Context
     {
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState) { }
+        protected virtual void OnDestroy() { }
 
         /// <summary>What Android itself does to start an activity.</summary>
         public void PerformCreate(Android.OS.Bundle savedInstanceState) => OnCreate(savedInstanceState);

@@ -173,6 +173,11 @@ namespace Android.Stub
             lock (receivers) receivers.Add((action, receiver));
         }
 
+        public void Unregister(BroadcastReceiver receiver)
+        {
+            lock (receivers) receivers.RemoveAll(r => r.receiver == receiver);
+        }
+
         public void Broadcast(string action)
         {
             List<BroadcastReceiver> targets;

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace AppEvrimex.Tests
@@ -52,6 +53,15 @@ namespace AppEvrimex.Tests
             tel.Esperar("Procurando...");
             tel.Esperar("== Controle");
             tel.Esperar(" 41");
+            Assert.Contains("IP=192.168.43.50", File.ReadAllText(prefs));
+            tel.Dispose();
+
+            // With no home network saved, the scan still looks for the saved heater.
+            File.WriteAllLines(prefs, File.ReadAllLines(prefs).Where(l => !l.StartsWith("SSID=")).Select(l => l.StartsWith("IP=") ? "IP=192.168.43.99" : l));
+            using var outro = new Telefone(prefs);
+            outro.Tocar("Permitir");
+            outro.Esperar("Procurando...");
+            outro.Esperar("== Controle");
             Assert.Contains("IP=192.168.43.50", File.ReadAllText(prefs));
         }
 
@@ -109,6 +119,13 @@ namespace AppEvrimex.Tests
             tel.Digitar("Número serial", "999");
             tel.Tocar("Autenticar");
             tel.Esperar("Os números não coincidem");
+            // Leaving the page before pairing ends its poll of the heater.
+            tel.Ok(tel.Comando("voltar"));
+            tel.Esperar("== AP");
+            Thread.Sleep(2500);
+            int buscas = aquecedor.Recebidos.ToArray().Count(c => c == "bus");
+            Thread.Sleep(5000);
+            Assert.Equal(buscas, aquecedor.Recebidos.ToArray().Count(c => c == "bus"));
         }
     }
 }

@@ -115,11 +115,19 @@ namespace AppEvrimex.Tests
         [Fact]
         public void Alterar_modelo_volta_ao_controle()
         {
-            Telefone.NovoAquecedor();
+            var aquecedor = Telefone.NovoAquecedor();
             using var tel = Pareado();
             tel.Menu("Alterar Modelo");
             tel.Tocar("Sim");
             tel.Esperar("ETAPA 1/1");
+            // A heater whose firmware is due keeps the model from being changed.
+            aquecedor.Firmware = "2022-03-01";
+            tel.Tocar("REU-E270");
+            tel.Esperar("Atualize o firmware!");
+            aquecedor.Firmware = "2021-06-09";
+            tel.Tocar("OK");
+            tel.Tocar("Feito");
+            tel.Esperar("Selecione um modelo!");
             tel.Tocar("REU-E330");
             tel.Tocar("Feito");
             tel.Esperar("== Controle");

@@ -38,6 +38,26 @@ namespace AppEvrimex.Tests
             tel.Esperar("hora: 07:00");
             tel.Esperar("lista: Segunda-feira");
             tel.Esperar("(ligado) chave");
+
+            // Saved again as loaded, with switch-on moved up to switch-off: switch-off goes one above.
+            tel.Ok(tel.Comando("deslizar deslizante#1 38"));
+            tel.Tocar("Salvar");
+            ControleTestes.Aguarda(() => aquecedor.Agenda != "380/50/50/6,3,1,t1;7,0,1,t2,1;");
+            Assert.Equal("390/10/10/6,3,1,t1;7,0,1,t2,1;", aquecedor.Agenda);
+        }
+
+        [Fact]
+        public void Agendamento_sem_resposta_avisa_e_o_controle_volta_a_seguir_o_aquecedor()
+        {
+            Telefone.NovoAquecedor();
+            using var tel = new Telefone(Telefone.Pareado());
+            tel.Esperar(" 41");
+            Telefone.Aquecedor.Stop();
+            tel.Tocar("preheat_agendamento.png");
+            tel.Esperar("Falha ao buscar informações!");
+            var aquecedor = Telefone.NovoAquecedor();
+            aquecedor.Console("agua 6");
+            tel.Esperar("EM USO");
         }
 
         [Fact]

@@ -82,6 +82,7 @@ namespace AppEvrimex.Model
         public async Task<string[]> _getESP(string _command) //Request para o ESP pelo aplicativo
         {
             _IPSalvo_2 = Preferences.Get("IP", null);
+            string[] ret_anterior = ret_result;
             try
             {
                 if (_IPSalvo_2 != null)
@@ -205,8 +206,10 @@ namespace AppEvrimex.Model
             {
                 e.ToString();
                 ViewModel.ViewModelControle.Return_1 = false;
-                // On failure the previous reply is returned (null before any success), except
-                // while the invite screen is open, where null is returned.
+                // On failure the previous reply is returned (null before any success), also when
+                // this reply failed half-parsed, except while the invite screen is open, where null
+                // is returned.
+                ret_result = ret_anterior;
                 if (Pages.ConviteReceber.flag_add_modelo == true) // Resgata os produtos caso a tela de receber convite esteja aberta.
                 {
                     return null;

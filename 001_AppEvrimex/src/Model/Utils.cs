@@ -114,13 +114,20 @@ namespace AppEvrimex.Model
                 iPlataform.finish();
                 return;
             }
-            if (!await iPlataform.request_location(2)) return;
+            if (!await iPlataform.request_location(2))
+            {
+                if (PopupNavigation.Instance.PopupStack.Count > 0)
+                {
+                    await PopupNavigation.Instance.PopAsync(true);
+                }
+                return;
+            }
             string SSIDConnected = iPlataform.SSIDConnected();
 
             // A substring match: a saved "Home2" accepts a connected "Home". Android reports
             // "<unknown ssid>" when the name is unavailable, and that value never counts as a
-            // match.
-            if (SSID_S.Contains(SSIDConnected) && SSIDConnected != "<unknown ssid>")
+            // match. With no network saved, any known one goes on to the search.
+            if ((SSID_S == null || SSID_S.Contains(SSIDConnected)) && SSIDConnected != "<unknown ssid>")
             {
                 if (Mac_address_start != null && wifi_direct == false)
                 {
@@ -143,7 +150,7 @@ namespace AppEvrimex.Model
             }
             else
             {
-                if (!SSID_S.Contains(SSIDConnected))
+                if (SSID_S == null || !SSID_S.Contains(SSIDConnected))
                 {
                     if (PopupNavigation.Instance.PopupStack.Count > 0)
                     {

@@ -189,6 +189,7 @@ namespace AppEvrimex.Pages {
 		{
 			// Returning true cancels the default back action and goes to menu entry 0 instead.
 			base.OnBackButtonPressed();
+			StopAuto = false;
 			Device.BeginInvokeOnMainThread(async () =>{
 				
 					await Navigate_.NavigateFromMenu(0);

@@ -40,6 +40,8 @@ namespace AppEvrimex.Pages
         {
             string[] ip_send = null;
             iPlataform Service_Rconvite = DependencyService.Get<iPlataform>(DependencyFetchTarget.GlobalInstance);
+            // The saved address comes back when the invite is not accepted.
+            string ip_salvo = Preferences.Get("IP", null);
 
             // Empty input with no text set returns without any alert.
             if (serialText.Text != null)
@@ -90,9 +92,9 @@ namespace AppEvrimex.Pages
                                }
                                else
                                {
-                                   // A device value equal to or below the code's value cannot be
-                                   // measured here, so 400 forces the expiry branch.
-                                   if (numero > temp)
+                                   // A device value below the code's value cannot be measured
+                                   // here, so 400 forces the expiry branch.
+                                   if (numero >= temp)
                                    {
                                        aux = numero - temp;
                                    }
@@ -116,16 +118,19 @@ namespace AppEvrimex.Pages
                                }
                                else
                                {
+                                   Preferences.Set("IP", ip_salvo);
                                    Service_Rconvite.AlertShow("Tempo de convite esgotado");
                                }
                            }
                            else
                            {
+                               Preferences.Set("IP", ip_salvo);
                                Service_Rconvite.AlertShow("Não foi possível validar o código do convite.");
                            }
                        }
                        catch (Exception ex)
                        {
+                           Preferences.Set("IP", ip_salvo);
                            Service_Rconvite.AlertShow("Erro ao receber convite!");
                            Xamarin.Forms.Internals.Log.Warning("Debug", $"Erro ao receber convite! erro = {ex}");
                        }
@@ -160,11 +165,13 @@ namespace AppEvrimex.Pages
                             }
                             else
                             {
+                                Preferences.Set("IP", ip_salvo);
                                 Service_Rconvite.AlertShow("Não foi possível validar o IP.");
                             }
                         }
                         catch (Exception ex)
                         {
+                            Preferences.Set("IP", ip_salvo);
                             Service_Rconvite.AlertShow("Erro ao receber convite via IP!");
                             Xamarin.Forms.Internals.Log.Warning("Debug", $"Erro ao receber convite! erro = {ex}");
                         }
@@ -231,9 +238,9 @@ namespace AppEvrimex.Pages
             }
             catch(Exception ex)
             {
-                // Failures are swallowed, so the caller still stores the firmware and opens the
-                // control screen.
+                // Failures go on to the caller, which tells them and opens no control screen.
                 ex.ToString();
+                throw;
             }
         }
     }

@@ -89,10 +89,9 @@ namespace AppEvrimex.Pages
                                         // level throws in int.Parse.
                                         string[] valuetoint_4 = temp.Split(';');
 
-                                        // Matches by substring of the connected SSID, so a short
-                                        // scanned name can match a longer connected one; the level
-                                        // of the last match seen is kept.
-                                        if (ModelosSalvos.SSID_user.Contains(valuetoint_4[0]))
+                                        // Matches the connected SSID, without the quotes Android
+                                        // wraps it in; the level of the last match seen is kept.
+                                        if (ModelosSalvos.SSID_user.Trim('"') == valuetoint_4[0])
                                         {
                                             NumberLevel = int.Parse(valuetoint_4[1]);
 
@@ -187,6 +186,7 @@ namespace AppEvrimex.Pages
                 if (await Control_1.Firmware() != 2)
                 {
                     await DisplayAlert("Atenção!", "Atualize o firmware!", "OK");
+                    _modelo = null;
                 }
             }
         }

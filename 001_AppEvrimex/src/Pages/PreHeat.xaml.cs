@@ -221,6 +221,7 @@ namespace AppEvrimex.Pages
                     if (lista_ == 0)
                     {
                         Posicoes.Text = (lista_ + 1).ToString();
+                        posicao_lista = 0;
                     }
                     Maximo.Text = (lista_ + 1).ToString();
                     // A new window starts with Repeticao 8 and disabled. Its parameter row starts
@@ -487,7 +488,7 @@ namespace AppEvrimex.Pages
                                     parametros[j][2] = campos_inicio[1];
                                     parametros[j][3] = campos_fim[0];
                                     parametros[j][4] = campos_fim[1];
-                                    parametros[j][5] = (int.Parse(campos_inicio[2]) - 1).ToString();
+                                    parametros[j][5] = campos_inicio[2];
                                     parametros[j][6] = campos_fim[4];
                                     break;
                                 }
@@ -792,8 +793,8 @@ namespace AppEvrimex.Pages
                 }
 
                 Temperatura_Liga.Text = converte_valeu.ToString();
-                // Pushing switch-on past switch-off raises switch-off to one above it.
-                if (converte_valeu > SliderTemperaturaDesliga.Value)
+                // Pushing switch-on to or past switch-off raises switch-off to one above it.
+                if (converte_valeu >= SliderTemperaturaDesliga.Value)
                 {
                     SliderTemperaturaDesliga.Value = converte_valeu + 1;
                 }

@@ -391,6 +391,19 @@ namespace AppEvrimex.ViewModel
                 });
             }
 
+            // Attempts that end without the heater's network close the "Conectando..." indicator.
+            if (POPUP_close && !Ssidconected.Contains(AquecedorSSID))
+            {
+                POPUP_close = false;
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    if (PopupNavigation.Instance.PopupStack.Count > 0)
+                    {
+                        await PopupNavigation.Instance.PopAsync(true);
+                    }
+                });
+            }
+
             // After three failed automatic attempts on Android other than version 10, the
             // platform's own Wi-Fi screen is opened so the user can join by hand.
             if (count >= 3 && !DeviceInfo.VersionString.Equals("10") && DeviceInfo.Platform == DevicePlatform.Android)

@@ -244,10 +244,10 @@ namespace AppEvrimex.ViewModel
                                 string SSID_READ = dependency_busca.SSIDConnected();
 
                                 status = Connected(); //vericifica a internet e esp
-                                // Master.trocar_wifi suppresses these warnings. Because count_temp
-                                // must be exactly 5, the check runs once and never repeats after
-                                // the warning is dismissed.
-                                if(Master.trocar_wifi == false && count_temp == 5)
+                                // Master.trocar_wifi suppresses these warnings. They wait for five
+                                // good replies, except a lost connection, which is told at once;
+                                // each is shown once.
+                                if(Master.trocar_wifi == false && (count_temp >= 5 || status == false))
                                 {
                                     if (status == false)
                                     {
@@ -437,9 +437,9 @@ namespace AppEvrimex.ViewModel
                                         }
                                     }
                                     // Priority is detected by searching the holder field for this
-                                    // phone's IP as a substring. A null ip_cell throws here and
-                                    // drops the rest of the tick.
-                                    if (result_return[17].Contains(ip_cell) && Direct_priority != true)   //mostra que é a prioridade
+                                    // phone's IP as a substring. With no IP known it is not this
+                                    // phone's.
+                                    if (ip_cell != null && result_return[17].Contains(ip_cell) && Direct_priority != true)   //mostra que é a prioridade
                                     {                                                      //principal
                                         Device.BeginInvokeOnMainThread(() =>
                                          {
@@ -964,10 +964,11 @@ namespace AppEvrimex.ViewModel
                         {
                             Priority = "LOCK2.png";
                             Priority_ON = true;
+                            temperatura_count = 0;
                             // Ramp example: with a favourite of 40 and a heater at 45, "dec" is
                             // sent until 40 is reached. If the value does not move, the loop stops
-                            // once temperatura_count passes 5, and that count is kept across
-                            // calls. A null reply throws and the ramp ends.
+                            // once temperatura_count passes 5, a count that starts again with
+                            // each claim. A null reply throws and the ramp ends.
                             if (int.Parse(result_return[18]) > temperatura_favorita)
                             {
                                 temperatura_anterior = int.Parse(Temperatura);
@@ -1044,7 +1045,7 @@ namespace AppEvrimex.ViewModel
             #region agendamento
             this.Btn_Prog = new Command(iw);
         // Opens the schedule. A loading popup is shown and the poll is paused through flag_preHeat
-        // while the parameters are fetched. flag_preHeat is never cleared here.
+        // while the parameters are fetched. flag_preHeat is cleared here only when the fetch fails.
         async void iw()
         {
             iPlataform Agenda_dependecy = DependencyService.Get<iPlataform>();
@@ -1068,6 +1069,7 @@ namespace AppEvrimex.ViewModel
             }
             else
             {
+                flag_preHeat = false;
                 Agenda_dependecy.AlertShow("Falha ao buscar informações!");
             }
             if (PopupNavigation.Instance.PopupStack.Count > 0)

@@ -82,7 +82,8 @@ namespace AppEvrimex.ViewModel
             {
                 Task.Factory.StartNew(async () =>
                 {
-                    dep_inst = await ClientESP.Current._getESP("bus");
+                    // Each tick reads its own reply, so overlapping ticks don't swap it.
+                    var dep_inst = await ClientESP.Current._getESP("bus");
                     if (dep_inst != null)
                     {
                         Temperatura_real_Ins = "= " + dep_inst[15];

@@ -277,7 +277,9 @@ namespace AppEvrimex.ViewModel
                  await PopupNavigation.Instance.PushAsync(new PopUpindicator("Conectando...          Isso pode demorar alguns minutos."), true);
                 await ClientESP.Current._GetConnectEsp($"http://{ViewModelAP.AquecedorIP}/SSID:{networkSSID}:PASSWORD:{networkPass}:MODELO:{ModelosSalvos.Posicao_Modelo_atual}:FIM");                
                 millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();               
-                max_temp = millis + 30000;
+                // Android 10, where the person joins by hand, gets 50 s.
+                max_temp = millis + ((DeviceInfo.Platform == DevicePlatform.Android && DeviceInfo.VersionString.Equals("10")) ? 50000 : 30000);
+                flag_tempo_limite = false;
                 await Task.Run(async () =>
                 {                    
                     do
@@ -293,7 +295,6 @@ namespace AppEvrimex.ViewModel
                         if ((DeviceInfo.Platform == DevicePlatform.Android)&&(DeviceInfo.VersionString.Equals("10")))
                         {
                             millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();
-                            max_temp = millis + 50000;
                             if (millis > millis_temp && !ViewModelAP.flag_panel_connection_android_q)
                             {
                                 Ssidconected_2 = dependencyService.SSIDConnected();

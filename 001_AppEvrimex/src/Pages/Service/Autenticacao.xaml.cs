@@ -93,6 +93,13 @@ namespace AppEvrimex.Pages.Service
             });
 
         }
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // Leaving the page ends its poll of the heater.
+            StopAuth = false;
+        }
+
         public async void ChamaTela()
         {
             // Any other value of L_auth leaves the page where it is.
@@ -135,6 +142,8 @@ namespace AppEvrimex.Pages.Service
                         if (autenticacao_return[19].Equals(serialNumber))
                         {
                             Preferences.Set("Firmware", autenticacao_return[22]);
+                            // Keeps the poll from opening the next page a second time.
+                            first = true;
                             ChamaTela();
                             // A manual match also stops the background polling.
                             StopAuth = false;
