@@ -306,12 +306,15 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP_seq);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 // Runs whether the loop finished, stopped early or failed, so every thread is
                 // counted.
                 Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -337,10 +340,13 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP_seq);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -366,10 +372,13 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP_seq);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -395,10 +404,13 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP_seq);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -427,10 +439,13 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP_seq);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
@@ -449,10 +464,13 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         public void Ip_50_100()
@@ -468,10 +486,13 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         public void Ip_100_150()
@@ -487,10 +508,13 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         public void Ip_150_200()
@@ -506,10 +530,13 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         public void Ip_200_254()
@@ -526,10 +553,13 @@ namespace AppEvrimex.Droid
                         MessagingCenter.Send<PingIP, string>(this, "Connect", IP);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 Interlocked.Increment(ref request);
                 Verifica_ip();
             }
-            catch { Interlocked.Increment(ref request); Verifica_ip(); };
         }
 
         /// <summary>
