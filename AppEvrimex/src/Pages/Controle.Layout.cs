@@ -1,10 +1,7 @@
 namespace AppEvrimex.Pages {
     using Xamarin.Forms;
-    using Xamarin.Forms.Xaml;
     
     
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Pages/Controle.xaml")]
     public partial class Controle : global::Xamarin.Forms.ContentPage {
 
         /// <summary>

@@ -1,5 +1,3 @@
-#pragma warning disable 1591
-
 namespace AppEvrimex.Pages {
     using Xamarin.Forms;
     using Xamarin.Forms.Internals;
@@ -7,7 +5,6 @@ namespace AppEvrimex.Pages {
     
     public partial class PreHeat : global::Xamarin.Forms.ContentPage {
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private void InitializeComponent() {
             string mediumFont = PlatformFont("Neue Haas Grotesk Display Pro", "HaasGrotDisp-65Medium.otf#Neue Haas Grotesk Display Pro");
             string lightFont = PlatformFont("Neue Haas Grotesk Display Pro", "HaasGrotDisp-45Light.otf#Neue Haas Grotesk Display Pro");
@@ -277,5 +274,3 @@ namespace AppEvrimex.Pages {
         }
     }
 }
-
-#pragma warning restore 1591
