@@ -9,7 +9,7 @@ namespace AppEvrimex.Pages {
             string mediumFont = PlatformFont("Neue Haas Grotesk Display Pro", "HaasGrotDisp-65Medium.otf#Neue Haas Grotesk Display Pro");
             string lightFont = PlatformFont("Neue Haas Grotesk Display Pro", "HaasGrotDisp-45Light.otf#Neue Haas Grotesk Display Pro");
             string digitalFont = PlatformFont("Digital SF", "quar.ttf#Digital SF");
-            Color buttonColor = new Color(0.7921568751335144, 0.7411764860153198, 0.7607843279838562, 1d);
+            Color buttonColor = Color.FromRgb(202, 189, 194);
 
             Temperatura_Liga = new Label();
             TemperaturaAtual = new Label();
@@ -56,7 +56,7 @@ namespace AppEvrimex.Pages {
             content.Spacing = 0;
 
             StackLayout header = new StackLayout {
-                BackgroundColor = new Color(0.8078431487083435, 0.800000011920929, 0.7450980544090271, 1d),
+                BackgroundColor = Color.FromRgb(206, 204, 190),
                 HeightRequest = 50,
                 Padding = new Thickness(25, 0, 0, 0),
             };
@@ -177,9 +177,8 @@ namespace AppEvrimex.Pages {
             Lista_eventos.Margin = new Thickness(10, 10, 10, 10);
             Lista_eventos.Scrolled += Lista_eventos_Scrolled;
             Lista_eventos.HorizontalScrollBarVisibility = ScrollBarVisibility.Never;
-            dt itemTemplateLoader = new dt();
+            TemplateEvento itemTemplateLoader = new TemplateEvento();
             DataTemplate itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
-            itemTemplateLoader.parentValues = new object[] { itemTemplate, Lista_eventos, content, scroll, root, this };
             itemTemplateLoader.root = this;
             Lista_eventos.ItemTemplate = itemTemplate;
             content.Children.Add(Lista_eventos);
@@ -213,7 +212,7 @@ namespace AppEvrimex.Pages {
             button.HorizontalOptions = horizontalOptions;
             button.BorderWidth = 5;
             button.CornerRadius = 10;
-            button.BorderColor = new Color(1d, 1d, 1d, 1d);
+            button.BorderColor = Color.White;
             button.BackgroundColor = backgroundColor;
             button.FontAttributes = FontAttributes.Bold;
             button.WidthRequest = 125;
@@ -224,8 +223,8 @@ namespace AppEvrimex.Pages {
             return new Frame {
                 Margin = new Thickness(10),
                 Padding = new Thickness(10),
-                BackgroundColor = new Color(1d, 1d, 1d, 1d),
-                BorderColor = new Color(0.8117647171020508, 0d, 0.054901961237192154, 1d),
+                BackgroundColor = Color.White,
+                BorderColor = Color.FromRgb(207, 0, 14),
                 CornerRadius = 10f,
                 HasShadow = true,
                 WidthRequest = 150,
@@ -257,7 +256,7 @@ namespace AppEvrimex.Pages {
 
         private static void StyleTemperatureLabel(Label label, string fontFamily) {
             label.FontSize = 50;
-            label.TextColor = new Color(0.8117647171020508, 0d, 0.054901961237192154, 1d);
+            label.TextColor = Color.FromRgb(207, 0, 14);
             label.HorizontalTextAlignment = TextAlignment.Center;
             label.VerticalTextAlignment = TextAlignment.Center;
             label.VerticalOptions = LayoutOptions.Center;

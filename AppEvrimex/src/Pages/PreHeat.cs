@@ -148,7 +148,7 @@ namespace AppEvrimex.Pages
             }
             catch{}
         }
-        private void _switch2_Toggled(object sender, ToggledEventArgs e)
+        private void _switch_Toggled(object sender, ToggledEventArgs e)
         {
             try
             {
@@ -526,10 +526,9 @@ namespace AppEvrimex.Pages
         {
         }
 
-        private sealed partial class dt
+        private sealed class TemplateEvento
         {
             internal PreHeat root;
-            internal object[] parentValues;
 
             /// <summary>
             /// The font is given per platform. Android refers to the bundled .otf file followed by
@@ -735,20 +734,20 @@ namespace AppEvrimex.Pages
                 };
                 Grid.SetColumn(stackSwitch, 1);
 
-                var _switch2 = new Xamarin.Forms.Switch
+                var _switch = new Xamarin.Forms.Switch
                 {
-                    StyleId = "_switch2",
+                    StyleId = "_switch",
                     HorizontalOptions = LayoutOptions.EndAndExpand
                 };
-                ((INameScope)nameScope).RegisterName("_switch2", _switch2);
-                _switch2.Toggled += root._switch2_Toggled;
-                _switch2.SetBinding(Element.AutomationIdProperty, "Id_evento");
+                ((INameScope)nameScope).RegisterName("_switch", _switch);
+                _switch.Toggled += root._switch_Toggled;
+                _switch.SetBinding(Element.AutomationIdProperty, "Id_evento");
                 // The switch binds to "switch_", not to Ligado, so its on/off state comes from
                 // whatever property of that name the bound item exposes.
-                _switch2.SetBinding(Xamarin.Forms.Switch.IsToggledProperty, "switch_");
-                _switch2.OnColor = Color.Green;
-                _switch2.ThumbColor = Color.White;
-                stackSwitch.Children.Add(_switch2);
+                _switch.SetBinding(Xamarin.Forms.Switch.IsToggledProperty, "switch_");
+                _switch.OnColor = Color.Green;
+                _switch.ThumbColor = Color.White;
+                stackSwitch.Children.Add(_switch);
                 gridAcoes.Children.Add(stackSwitch);
 
                 conteudo.Children.Add(gridAcoes);
