@@ -30,7 +30,7 @@ namespace AppEvrimex.Droid
         string[] Request_permission = {
             Manifest.Permission.AccessFineLocation
         };
-        static ObservableCollection<LevelWiFi> WiFiNetworks_2 = new ObservableCollection<LevelWiFi>();
+        static ObservableCollection<LevelWiFi> WiFiNetworks = new ObservableCollection<LevelWiFi>();
         const int location = 1;
         static LocationManager _locationManager;
         /// <summary>
@@ -116,14 +116,14 @@ namespace AppEvrimex.Droid
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
             LoadApplication(new App());
 
-            WiFiNetworks_2 = new ObservableCollection<LevelWiFi>();
+            WiFiNetworks = new ObservableCollection<LevelWiFi>();
 
             wifiManager = (WifiManager)Android.App.Application.Context.GetSystemService(Context.WifiService);
 
             wifiReceiver = new WifiReceiver();
 
             // The receiver is registered on the application context. Each scan-results broadcast
-            // refills WiFiNetworks_2.
+            // refills WiFiNetworks.
             Android.App.Application.Context.RegisterReceiver(wifiReceiver, new IntentFilter(WifiManager.ScanResultsAvailableAction));
 
             try
@@ -393,7 +393,7 @@ namespace AppEvrimex.Droid
                     }
                     // Stores a reference to this receiver's own list, which is cleared and
                     // refilled on the next broadcast.
-                    WiFiNetworks_2 = ScanResultsList;
+                    WiFiNetworks = ScanResultsList;
                 }
                 catch (Exception ex)
                 {
@@ -428,11 +428,11 @@ namespace AppEvrimex.Droid
         /// Scans and then waits a fixed 3 s. If no broadcast arrived in that time, it returns the
         /// previous results, or the empty collection set in OnCreate.
         /// </summary>
-        public async Task<ObservableCollection<LevelWiFi>> GetSsid_2()
+        public async Task<ObservableCollection<LevelWiFi>> GetSsid()
         {
             wifiManager.StartScan();
             await Task.Delay(3000);
-            return WiFiNetworks_2;
+            return WiFiNetworks;
         }
     }
 }

@@ -98,7 +98,6 @@ namespace AppEvrimex
 
                 }
             }
-            Preferences.Get("MAC", "Nada Salvo");
         }
 
         /// <summary>
@@ -123,13 +122,12 @@ namespace AppEvrimex
             {
                 ViewModelControle.Direct_priority = true;
                 // Priority_ON is cleared only after the module answers the priority request.
-                var result = await ClientESP.Current._getESP("ip:null:pri");
+                await ClientESP.Current._getESP("ip:null:pri");
                 ViewModelControle.Priority_ON = false;
             }
             // The MAC list is saved on every sleep, so it is kept if the app is ended in the
             // background.
             Preferences.Set("MAC", ModelosSalvos.All_Mac.ToString());
-            string IP = Preferences.Get("MAC", "Nada Salvo");
         }
 
         /// <summary>
@@ -153,8 +151,7 @@ namespace AppEvrimex
                 await service_onresume.request_location(1);
             }
             ViewModelControle.flag_preHeat_ativo = 0;
-            string PasswordSto = null;
-            PasswordSto = Preferences.Get("SSID", null);
+            string SSID_salvo = Preferences.Get("SSID", null);
             ViewModelControle.Direct_priority = false;
 
             string result = service_onresume.SSIDConnected();
@@ -173,7 +170,7 @@ namespace AppEvrimex
                     ViewModelRoteador.con_manual = false;
                     // If the phone is already on the saved network, it goes straight to control.
                     // Otherwise it reconnects.
-                    if (result.Contains(PasswordSto))
+                    if (result.Contains(SSID_salvo))
                     {
                         ViewModelRoteador.ChamaControleAutomaticamente();
                     }

@@ -13,9 +13,9 @@ namespace AppEvrimex.Model
     /// </summary>
     public class ClientESP //Faz requisições para o ESP e devolve os valores necessários no formato string[]
     {
-        private static string _IPSalvo_2 = string.Empty;
+        private static string _IPSalvo = string.Empty;
         private readonly HttpClient _HttpClient = new HttpClient(); //HTTPClient para envio de comando do Controle
-        private readonly HttpClient _HttpClient_2 = new HttpClient(); //HTTPClient para envio de comando do Connect
+        private readonly HttpClient _HttpClientConnect = new HttpClient(); //HTTPClient para envio de comando do Connect
         private readonly HttpClient HttpClientToFindESP = new HttpClient(); //HTTPClient para pesquisa do ESP na rede
 
         /// <summary>
@@ -46,15 +46,15 @@ namespace AppEvrimex.Model
         {
             this._HttpClient.Timeout = TimeSpan.FromMilliseconds(1500); //Define o tempo para timeout da request
             this._HttpClient.DefaultRequestHeaders.Add("Connection", "close"); //FECHA todas as conexões da classe
-            this._HttpClient_2.Timeout = TimeSpan.FromSeconds(10); //Define o tempo para timeout da request
-            this._HttpClient_2.DefaultRequestHeaders.Add("Connection", "close"); //FECHA todas as conexões da classe
+            this._HttpClientConnect.Timeout = TimeSpan.FromSeconds(10); //Define o tempo para timeout da request
+            this._HttpClientConnect.DefaultRequestHeaders.Add("Connection", "close"); //FECHA todas as conexões da classe
             this.HttpClientToFindESP.Timeout = TimeSpan.FromMilliseconds(800); //Define o tempo para timeout da request
             this.HttpClientToFindESP.DefaultRequestHeaders.Add("Connection", "close"); //FECHA todas as conexões da classe
         }
         #region Pesquisa cada IP
         /// <summary>
         /// Returns the raw body, or null on any failure or timeout. A failure also clears
-        /// ViewModelControle.Return_1.
+        /// ViewModelControle.Ocupado.
         /// </summary>
         public async Task<string> Get_FindESP(string link)
         {
@@ -67,7 +67,7 @@ namespace AppEvrimex.Model
             }
             catch(Exception e)
             {
-                ViewModel.ViewModelControle.Return_1 = false;
+                ViewModel.ViewModelControle.Ocupado = false;
                 e.ToString();
                 return null;
             }
@@ -81,13 +81,13 @@ namespace AppEvrimex.Model
         /// </summary>
         public async Task<string[]> _getESP(string _command) //Request para o ESP pelo aplicativo
         {
-            _IPSalvo_2 = Preferences.Get("IP", null);
+            _IPSalvo = Preferences.Get("IP", null);
             string[] ret_anterior = ret_result;
             try
             {
-                if (_IPSalvo_2 != null)
+                if (_IPSalvo != null)
                 {
-                    var uri = string.Concat("http://" + _IPSalvo_2 + "/" + _command);
+                    var uri = string.Concat("http://" + _IPSalvo + "/" + _command);
                     Log.Warning("Debug", "GET ESP");
                     using (HttpResponseMessage response = await this._HttpClient.GetAsync(uri))
                     {
@@ -99,7 +99,7 @@ namespace AppEvrimex.Model
                             {
                                 // Split() with no arguments splits on whitespace. This reply is
                                 // returned at once, skipping the status handling below and the
-                                // Return_1 reset.
+                                // Ocupado reset.
                                 ret_result = get_result.Split();
                                 return ret_result;
 
@@ -194,18 +194,18 @@ namespace AppEvrimex.Model
 
                             
                         }
-                        // Return_1 is cleared on every path except the early return above.
-                        ViewModel.ViewModelControle.Return_1 = false;
+                        // Ocupado is cleared on every path except the early return above.
+                        ViewModel.ViewModelControle.Ocupado = false;
                         return ret_result;
                     }
                 }
-                ViewModel.ViewModelControle.Return_1 = false;
+                ViewModel.ViewModelControle.Ocupado = false;
                 return null;
             }
             catch (Exception e)
             {
                 e.ToString();
-                ViewModel.ViewModelControle.Return_1 = false;
+                ViewModel.ViewModelControle.Ocupado = false;
                 // On failure the previous reply is returned (null before any success), also when
                 // this reply failed half-parsed, except while the invite screen is open, where null
                 // is returned.
@@ -227,14 +227,14 @@ namespace AppEvrimex.Model
             try
             {
 
-                using (HttpResponseMessage response = await this._HttpClient_2.GetAsync($"{link}"))
+                using (HttpResponseMessage response = await this._HttpClientConnect.GetAsync($"{link}"))
                 {
                     return await response.Content.ReadAsStringAsync();
                 }
             }
             catch (Exception e)
             {
-                ViewModel.ViewModelControle.Return_1 = false;
+                ViewModel.ViewModelControle.Ocupado = false;
                 e.ToString();
                 return null;
             }
@@ -243,17 +243,17 @@ namespace AppEvrimex.Model
         #region Range
         /// <summary>
         /// Returns the raw reply text for a command. Null when no IP is saved or the request fails,
-        /// and Return_1 is never touched.
+        /// and Ocupado is never touched.
         /// </summary>
         public async Task<string> Get_params(string _command)
         {
-            _IPSalvo_2 = Preferences.Get("IP", null);
+            _IPSalvo = Preferences.Get("IP", null);
             string ret_get = null;
             try
             {
-                if (_IPSalvo_2 != null)
+                if (_IPSalvo != null)
                 {
-                    var uri = string.Concat("http://" + _IPSalvo_2 + "/" + _command);
+                    var uri = string.Concat("http://" + _IPSalvo + "/" + _command);
                     using (HttpResponseMessage response = await this._HttpClient.GetAsync(uri))
                     {
                         var get_result = await response.Content.ReadAsStringAsync();

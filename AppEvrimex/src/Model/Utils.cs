@@ -21,13 +21,13 @@ namespace AppEvrimex.Model
         /// </summary>
         public bool Check_bath_monitoring() //Monitora constantemente se o Banho está em curso
         {
-            bool toggled = Preferences.Get("Toggled_Todos", false);
-            bool toggled_2 = Preferences.Get("Toggled_Um", false);
+            bool toggled_todos = Preferences.Get("Toggled_Todos", false);
+            bool toggled_um = Preferences.Get("Toggled_Um", false);
             string min = Preferences.Get("min", null);
             string seg = Preferences.Get("Seg_decre", null);
-            if (toggled == false)
+            if (toggled_todos == false)
             {
-                if (toggled_2 == false)
+                if (toggled_um == false)
                 {
                     if (min != "0" && seg != "0")
                     {
@@ -59,7 +59,7 @@ namespace AppEvrimex.Model
         public static async void Validation_Module()
         {
             iPlataform iPlataform = DependencyService.Get<iPlataform>();
-            Utils App_Alert02 = new Utils();
+            Utils utils = new Utils();
 
             bool wifi_direct = false;
             string IP_ping_salvo = Preferences.Get("IP", null);
@@ -108,7 +108,7 @@ namespace AppEvrimex.Model
 
             // Without location permission, Android shows a message and closes the app, while iOS
             // carries on.
-            if (await App_Alert02.CheckAndRequestLocationPermission() != global::Xamarin.Essentials.PermissionStatus.Granted && Xamarin.Essentials.DeviceInfo.Platform != DevicePlatform.iOS)
+            if (await utils.CheckAndRequestLocationPermission() != PermissionStatus.Granted && DeviceInfo.Platform != DevicePlatform.iOS)
             {
                 iPlataform.AlertShow("Permissão não concedida, o aplicativo será encerrado.");
                 iPlataform.finish();

@@ -24,7 +24,7 @@ namespace AppEvrimex.Model
         /// <summary>
         /// Returns nearby networks with their signal levels as a bindable collection.
         /// </summary>
-        Task<ObservableCollection<LevelWiFi>> GetSsid_2();
+        Task<ObservableCollection<LevelWiFi>> GetSsid();
 
         /// <summary>
         /// The request_location branches: 0 only tells the user, 1 is the start-up branch and 2

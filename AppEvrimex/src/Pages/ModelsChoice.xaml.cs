@@ -55,7 +55,7 @@ namespace AppEvrimex.Pages
             // Fired from the constructor and not awaited, so Lista is swapped only when the
             // platform scan completes; until then ChamaPlug sees the empty collection made in the
             // constructor and reports no weak signal.
-            Lista = await DependencyService.Get<iPlataform>().GetSsid_2();
+            Lista = await DependencyService.Get<iPlataform>().GetSsid();
         }
 
 
@@ -87,13 +87,13 @@ namespace AppEvrimex.Pages
                                         // semicolon, an integer signal level after it. An entry
                                         // without a semicolon throws at index 1, and a non-numeric
                                         // level throws in int.Parse.
-                                        string[] valuetoint_4 = temp.Split(';');
+                                        string[] ssid_nivel = temp.Split(';');
 
                                         // Matches the connected SSID, without the quotes Android
                                         // wraps it in; the level of the last match seen is kept.
-                                        if (ModelosSalvos.SSID_user.Trim('"') == valuetoint_4[0])
+                                        if (ModelosSalvos.SSID_user.Trim('"') == ssid_nivel[0])
                                         {
-                                            NumberLevel = int.Parse(valuetoint_4[1]);
+                                            NumberLevel = int.Parse(ssid_nivel[1]);
 
                                             // Stops at the first weak match so the warning below
                                             // still fires; without the break a later, stronger

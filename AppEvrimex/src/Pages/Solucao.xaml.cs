@@ -13,7 +13,7 @@ namespace AppEvrimex.Pages
         /// Holds the page argument; only "Falhas" and "Controle" change behaviour, and any other
         /// value leaves the button without a set caption and makes it a no-op.
         /// </summary>
-        public string LastPage_1;
+        public string LastPage;
         private Detail Navigate_ => Application.Current.MainPage as Detail;
         public int Posicao_erro;
         /// <summary>
@@ -22,7 +22,7 @@ namespace AppEvrimex.Pages
         /// </summary>
         public async void Btn_ok(System.Object sender, System.EventArgs e)
         {
-            if (LastPage_1 == "Falhas")
+            if (LastPage == "Falhas")
             {
                 // The indicator popup is pushed before navigation and removed after, so it covers
                 // the gap while the next page starts.
@@ -37,7 +37,7 @@ namespace AppEvrimex.Pages
             }
             else
             {
-                if (LastPage_1 == "Controle")
+                if (LastPage == "Controle")
                 {
                     // Replacing MainPage drops the whole navigation stack instead of popping back.
                     Application.Current.MainPage = new Detail();
@@ -87,17 +87,17 @@ namespace AppEvrimex.Pages
         {
             InitializeComponent();
 
-            LastPage_1 = Page;
+            LastPage = Page;
             Posicao_erro = posicao_erro;
             // The button caption must match what Btn_ok does for the same page value.
-            if (LastPage_1 == "Falhas")
+            if (LastPage == "Falhas")
             {
                 Btn_voltar.Text = "Detalhes";
                 Btn_voltar.IsVisible = btn;
             }
             else
             {
-                if (LastPage_1 == "Controle")
+                if (LastPage == "Controle")
                 {
                     Btn_voltar.Text = "OK";
                     Btn_voltar.IsVisible = btn;
@@ -175,7 +175,7 @@ namespace AppEvrimex.Pages
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            if (LastPage_1 == "Controle")
+            if (LastPage == "Controle")
             {
                 base.OnBackButtonPressed();
                 // The modal pop is not awaited; MainPage is replaced right after regardless.

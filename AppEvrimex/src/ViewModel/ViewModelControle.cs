@@ -16,7 +16,7 @@ namespace AppEvrimex.ViewModel
     /// <summary>
     /// View model for the heater control screen. Its constructor starts a two-second polling timer
     /// and wires every command, and the command bodies share the constructor's local state
-    /// (millis_temp, temperatura_temp, time_out_return1) through closures.
+    /// (millis_temp, temperatura_temp, time_out_ocupado) through closures.
     /// </summary>
     public class ViewModelControle : ViewModelBase
     {
@@ -55,7 +55,7 @@ namespace AppEvrimex.ViewModel
         /// request and the commands do nothing, and the poll clears it only after it has stayed set
         /// for more than four poll ticks.
         /// </summary>
-        private static bool _return = false;
+        private static bool _ocupado = false;
         internal static bool atualização_automatica = false;
         public static bool pre_heat = false;
         private bool wifi_direct = false;
@@ -79,10 +79,10 @@ namespace AppEvrimex.ViewModel
             get => _Stopbusc;
             set { _Stopbusc = value; }
         }
-        public static bool Return_1
+        public static bool Ocupado
         {
-            get => _return;
-            set { _return = value; }
+            get => _ocupado;
+            set { _ocupado = value; }
         }
         private double _rote_ciclo;
         public double rote_ciclo
@@ -196,7 +196,7 @@ namespace AppEvrimex.ViewModel
             ViewModelAP.StopAp = false;
             login_efetuado = true;
             Preferences.Set("Login", login_efetuado);
-            int time_out_return1 = 0; //timer
+            int time_out_ocupado = 0; //timer
             long millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();
             long millis_temp = 0;
             long millis_temp_ciclo_unico = 0;
@@ -207,7 +207,7 @@ namespace AppEvrimex.ViewModel
             Verifica_Atualizacao F_up = new Verifica_Atualizacao();
             Stopwatch stopwatch = new Stopwatch();
             // The timer callback only starts a task and returns Stopbusc right away, so a slow
-            // request does not delay the next tick. Two ticks can overlap unless Return_1 holds
+            // request does not delay the next tick. Two ticks can overlap unless Ocupado holds
             // the second one back.
             Device.StartTimer(TimeSpan.FromSeconds(2), () =>
             {
@@ -229,11 +229,11 @@ namespace AppEvrimex.ViewModel
                 }
             }
             //verifica se tem conexão
-            if (millis > millis_temp && ViewModelControle.Return_1 == false && flag_preHeat == false)
+            if (millis > millis_temp && ViewModelControle.Ocupado == false && flag_preHeat == false)
             {
                 // Set before the request so that other ticks and commands stay out until
-                // time_out_return1 releases it. A tick paused by flag_preHeat takes no lock.
-                ViewModelControle.Return_1 = true;
+                // time_out_ocupado releases it. A tick paused by flag_preHeat takes no lock.
+                ViewModelControle.Ocupado = true;
                         try
                         {
                             if (flag_preHeat == false)
@@ -275,16 +275,16 @@ namespace AppEvrimex.ViewModel
                                         await PopupNavigation.Instance.PushAsync(new PopUpWiFi("O dispositivo está em uma rede WiFi diferente do Aquecedor."), true);
                                     }
                                 }
-                                // Return_1 is always true at this point, so the counter grows
+                                // Ocupado is always true at this point, so the counter grows
                                 // every tick the poll reaches. After five such ticks (about 10 s)
                                 // the lock is cleared, even if a command still holds it.
-                                if (Return_1)
+                                if (Ocupado)
                                 {
-                                    time_out_return1++;
-                                    if (time_out_return1 > 4)
+                                    time_out_ocupado++;
+                                    if (time_out_ocupado > 4)
                                     {
-                                        Return_1 = false;
-                                        time_out_return1 = 0;
+                                        Ocupado = false;
+                                        time_out_ocupado = 0;
                                     }
                             }
 
@@ -642,7 +642,7 @@ namespace AppEvrimex.ViewModel
                                     }
                                     else if (vazao_atual == 0 && vazao > 0)
                                     {
-                                        Return_1 = true;
+                                        Ocupado = true;
                                         await ClientESP.Current._getESP("ip:null:pri");
                                         Priority = "LOCK3.png";
                                         Priority_ON = false;
@@ -677,7 +677,7 @@ namespace AppEvrimex.ViewModel
                         catch(Exception e)
                         {
                             // Any parse or network failure only logs, and the tick is lost.
-                            // Return_1 is not reset here, so the lock is freed only by the counter
+                            // Ocupado is not reset here, so the lock is freed only by the counter
                             // on a later tick.
                             Log.Warning("Debug", string.Format("catch = {0}", e));
                         }
@@ -701,7 +701,7 @@ namespace AppEvrimex.ViewModel
                     {
                         millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();
                         millis_temp = millis + 5000;
-                        if (ViewModelControle.Return_1 == false && result_return != null)
+                        if (ViewModelControle.Ocupado == false && result_return != null)
                         {
                                 temperatura_temp = result_return[18];
                                 vazao_ = result_return[12].Split(' '); //verifica prioridade
@@ -725,7 +725,7 @@ namespace AppEvrimex.ViewModel
                                 }
                                 else if (result_return[17].Contains("null") || result_return[17].Contains(ip_cell))
                                 {
-                                    ViewModelControle.Return_1 = true;
+                                    ViewModelControle.Ocupado = true;
                                     result_return = await ClientESP.Current._getESP("inc");
                                     if (result_return != null)
                                     {
@@ -772,7 +772,7 @@ namespace AppEvrimex.ViewModel
                 {
                     millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();
                     millis_temp = millis + 5000;
-                        if (ViewModelControle.Return_1 == false && result_return != null)
+                        if (ViewModelControle.Ocupado == false && result_return != null)
                         {
                             temperatura_temp = result_return[18];
                             vazao_ = result_return[12].Split(' '); //verifica prioridade
@@ -796,7 +796,7 @@ namespace AppEvrimex.ViewModel
                             }
                             else if (result_return[17].Contains("null") || result_return[17].Contains(ip_cell))
                             {
-                                ViewModelControle.Return_1 = true;
+                                ViewModelControle.Ocupado = true;
                                 result_return = await ClientESP.Current._getESP("dec");
                                 if (result_return != null)
                                 {
@@ -845,7 +845,7 @@ namespace AppEvrimex.ViewModel
                     {
                         millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();
                         millis_temp = millis + 5000;
-                        if (Return_1 == false)
+                        if (Ocupado == false)
                         {
                             if (result_return != null)
                             {
@@ -874,7 +874,7 @@ namespace AppEvrimex.ViewModel
                                     }
                                     else
                                     {
-                                        ViewModelControle.Return_1 = true;
+                                        ViewModelControle.Ocupado = true;
                                         result_return = await ClientESP.Current._getESP("lig");
                                         if (result_return != null)
                                         {
@@ -913,7 +913,7 @@ namespace AppEvrimex.ViewModel
                         Priority = "LOCK2.png";
                         Priority_ON = true;
                     }
-                    else if (Return_1 == false && result_return != null)
+                    else if (Ocupado == false && result_return != null)
                     {
                             string IP = Preferences.Get("IP", null);
                             if (!Priority_ON) //se a prioridade estiver em outro celular
@@ -954,7 +954,7 @@ namespace AppEvrimex.ViewModel
                             }
                     }
 
-                        Return_1 = true;
+                        Ocupado = true;
                         result_return = await ClientESP.Current._getESP("bus");
 
                         // The check is Priority_ON != true, so the ramp runs only when the claim
@@ -974,7 +974,7 @@ namespace AppEvrimex.ViewModel
                                 temperatura_anterior = int.Parse(Temperatura);
                                 do
                                 {
-                                    Return_1 = true;
+                                    Ocupado = true;
                                     result_return = await ClientESP.Current._getESP("dec");
                                     Temperatura = result_return[18];
                                     Temp_aquecedor_ = int.Parse(Temperatura);
@@ -1006,7 +1006,7 @@ namespace AppEvrimex.ViewModel
                                 temperatura_anterior = int.Parse(Temperatura);
                                 do
                                 {
-                                    Return_1 = true;
+                                    Ocupado = true;
                                     result_return = await ClientESP.Current._getESP("inc");
                                     Temperatura = result_return[18];
                                     Temp_aquecedor_ = int.Parse(Temperatura);
@@ -1094,7 +1094,7 @@ namespace AppEvrimex.ViewModel
                 millis_temp_ciclo_unico = millis + 7000;
                 try
                 {
-                    if (Return_1 == false)
+                    if (Ocupado == false)
                     {
                         // The set point is five degrees under the current temperature, in tenths.
                         // For example, 40 °C gives (40-5)*10 = 350. The popup stays open until the

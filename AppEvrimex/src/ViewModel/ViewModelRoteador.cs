@@ -24,7 +24,7 @@ namespace AppEvrimex.ViewModel
         public static string IP_varr_2 = null;
         public static string networkSSID = "";
         public static string networkPass = "";
-        static string Ssidconected_2 = null;
+        static string Ssidconected = null;
         public static bool finding_esp = false;
         public static bool con_manual = false;
         private static bool _StopRot = false;
@@ -297,8 +297,8 @@ namespace AppEvrimex.ViewModel
                             millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();
                             if (millis > millis_temp && !ViewModelAP.flag_panel_connection_android_q)
                             {
-                                Ssidconected_2 = dependencyService.SSIDConnected();
-                                if (!SSID_formated.Contains(Ssidconected_2))
+                                Ssidconected = dependencyService.SSIDConnected();
+                                if (!SSID_formated.Contains(Ssidconected))
                                 {
 
                                     if (PopupNavigation.Instance.PopupStack.Count > 0)
@@ -332,9 +332,9 @@ namespace AppEvrimex.ViewModel
                         }
                         else
                         {
-                            Ssidconected_2 = dependencyService.SSIDConnected();
+                            Ssidconected = dependencyService.SSIDConnected();
                             millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();
-                            if ((millis > millis_temp) && (!Ssidconected_2.Contains(networkSSID)))
+                            if ((millis > millis_temp) && (!Ssidconected.Contains(networkSSID)))
                             {
                                 response_connection = await dependencyService.Connected(networkSSID, networkPass);
                                 millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();
@@ -345,10 +345,10 @@ namespace AppEvrimex.ViewModel
                      
                         flag_tempo_limite = false;
                         
-                        Ssidconected_2 = dependencyService.SSIDConnected();
+                        Ssidconected = dependencyService.SSIDConnected();
                        
                         millis = DateTimeOffset.Now.ToUnixTimeMilliseconds();
-                    } while ( !Ssidconected_2.Contains(networkSSID) || millis < millis_temp);
+                    } while ( !Ssidconected.Contains(networkSSID) || millis < millis_temp);
                 });               
 
                 if (!flag_tempo_limite)
@@ -360,8 +360,8 @@ namespace AppEvrimex.ViewModel
                     {
                         await PopupNavigation.Instance.PopAsync(true);
                     }
-                    Ssidconected_2 = dependencyService.SSIDConnected();
-                    if (Ssidconected_2.Contains(networkSSID))
+                    Ssidconected = dependencyService.SSIDConnected();
+                    if (Ssidconected.Contains(networkSSID))
                     {
                         if (ViewModelControle.Connected())
                         {
