@@ -182,7 +182,7 @@ namespace AppEvrimex.Pages {
 			ViewModelDepuração.Stopdep = false;
 			StopAuto = false;
 			ViewModelAP.StopAp = false;
-			await Navigate_.NavigateFromMenu(0);
+			await Navigate_.NavigateFromMenu((int)Detail.paginas.controle);
 		}
 
 		protected override bool OnBackButtonPressed()
@@ -192,7 +192,7 @@ namespace AppEvrimex.Pages {
 			StopAuto = false;
 			Device.BeginInvokeOnMainThread(async () =>{
 				
-					await Navigate_.NavigateFromMenu(0);
+					await Navigate_.NavigateFromMenu((int)Detail.paginas.controle);
 				
 			});
 			return true;

@@ -12,7 +12,7 @@ namespace AppEvrimex.Pages
         /// Resolves on every access and is null when the main page is not a Detail, so each
         /// navigation call below would then throw.
         /// </summary>
-        private global::AppEvrimex.Pages.Detail Navigate_ => global::Xamarin.Forms.Application.Current.MainPage as global::AppEvrimex.Pages.Detail;
+        private Detail Navigate_ => Application.Current.MainPage as Detail;
         public bool Stack_t
         {
             get => stack_stop;
@@ -25,9 +25,9 @@ namespace AppEvrimex.Pages
             // Flags are set before InitializeComponent and the view model are created, so the
             // diagnostic refresh is already switched on and the other polling off when binding
             // starts.
-            global::AppEvrimex.ViewModel.ViewModelDepuração.Stopdep = true;
-            global::AppEvrimex.Pages.AutoTestePage.StopAuto = false;
-            global::AppEvrimex.ViewModel.ViewModelControle.Stopbusc = false;
+            ViewModelDepuração.Stopdep = true;
+            AutoTestePage.StopAuto = false;
+            ViewModelControle.Stopbusc = false;
             InitializeComponent();
             BindingContext = new ViewModelDepuração();
 
@@ -36,20 +36,20 @@ namespace AppEvrimex.Pages
         }
         async void btnAutoTeste_Clicked(object sender, EventArgs e)
         {
-            await this.Navigate_.NavigateFromMenu(2);
+            await Navigate_.NavigateFromMenu((int)Model.MenuItem.Auto);
             // These flags change only after navigation completes, so diagnostic refresh keeps
             // running during the transition.
             Stack_t = false;
             AutoTestePage.StopAuto = true;
-            global::AppEvrimex.ViewModel.ViewModelDepuração.Stopdep = false;
+            ViewModelDepuração.Stopdep = false;
 
         }
 
         async void btnVOlta(object sender, EventArgs e)
         {
-            await this.Navigate_.NavigateFromMenu(0);
-            global::AppEvrimex.ViewModel.ViewModelControle.Stopbusc = true;
-            global::AppEvrimex.ViewModel.ViewModelDepuração.Stopdep = false;
+            await Navigate_.NavigateFromMenu((int)Detail.paginas.controle);
+            ViewModelControle.Stopbusc = true;
+            ViewModelDepuração.Stopdep = false;
         }
 
         protected override bool OnBackButtonPressed()
@@ -59,7 +59,7 @@ namespace AppEvrimex.Pages
             Navigation.PopModalAsync();
             Device.BeginInvokeOnMainThread(async () =>
             {
-                await this.Navigate_.NavigateFromMenu(0);
+                await Navigate_.NavigateFromMenu((int)Detail.paginas.controle);
             });
 
             return true;

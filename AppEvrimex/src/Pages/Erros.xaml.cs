@@ -43,7 +43,7 @@ namespace AppEvrimex.Pages
 
         public async void btnVolta(object sender, EventArgs e)
         {
-            await Navigate_.NavigateFromMenu(0);
+            await Navigate_.NavigateFromMenu((int)Detail.paginas.controle);
         }
     }
 }

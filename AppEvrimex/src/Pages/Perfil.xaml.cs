@@ -113,7 +113,7 @@ namespace AppEvrimex.Pages
 
         public async void btnVolta(object sender, EventArgs e)
         {
-            await Navigate_.NavigateFromMenu(0);
+            await Navigate_.NavigateFromMenu((int)Detail.paginas.controle);
         }
         /// <summary>
         /// GLP and GN act as a radio pair: checking one unchecks the other, which re-enters the
@@ -241,7 +241,7 @@ namespace AppEvrimex.Pages
 
             Device.BeginInvokeOnMainThread(async () =>
             {
-                await Navigate_.NavigateFromMenu(0);
+                await Navigate_.NavigateFromMenu((int)Detail.paginas.controle);
             });
             return true;
         }

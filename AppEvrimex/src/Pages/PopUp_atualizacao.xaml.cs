@@ -35,7 +35,7 @@ namespace AppEvrimex.Pages
         {
             // Close the popup first so it does not stay above the update screen.
             await PopupNavigation.Instance.PopAsync(true);
-            await Navigate_.NavigateFromMenu(10);
+            await Navigate_.NavigateFromMenu((int)Detail.paginas.atualizacao);
         }
     }
 }

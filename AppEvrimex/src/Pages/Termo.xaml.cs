@@ -30,7 +30,7 @@ namespace AppEvrimex.Pages
         public async void btnVolta(object sender, EventArgs e)
         {
             if (Origem != null)
-                await Navigate_.NavigateFromMenu(0);
+                await Navigate_.NavigateFromMenu((int)Detail.paginas.controle);
         }
     }
 }
