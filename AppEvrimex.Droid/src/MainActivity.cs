@@ -45,7 +45,6 @@ namespace AppEvrimex.Droid
             {
                 try
                 {
-                    var networkCallback = this;
                     base.OnAvailable(network);
                     NetworkAvailable?.Invoke(network);
                     ConnectivityManager cm = (ConnectivityManager)Android.App.Application.Context.GetSystemService(Context.ConnectivityService);
@@ -55,7 +54,7 @@ namespace AppEvrimex.Droid
                     // SetResult throws if the task has already completed, and the catch below only
                     // logs that.
                     taskCompletionRequestConnected.SetResult(true);
-                    cm.UnregisterNetworkCallback(networkCallback);
+                    cm.UnregisterNetworkCallback(this);
                 }
                 catch (Exception e)
                 {
@@ -67,12 +66,11 @@ namespace AppEvrimex.Droid
             {
                 try
                 {
-                    var networkCallback = this;
                     ConnectivityManager cm = (ConnectivityManager)Android.App.Application.Context.GetSystemService(Context.ConnectivityService);
 
                     base.OnUnavailable();
                     taskCompletionRequestConnected.SetResult(false);
-                    cm.UnregisterNetworkCallback(networkCallback);
+                    cm.UnregisterNetworkCallback(this);
                 }
                 catch (Exception e)
                 {
@@ -86,14 +84,13 @@ namespace AppEvrimex.Droid
             {
                 try
                 {
-                    var networkCallback = this;
                     base.OnLost(network);
                     ConnectivityManager cm = (ConnectivityManager)Android.App.Application.Context.GetSystemService(Context.ConnectivityService);
                     // Passing null removes the binding, so traffic goes back to the system's
                     // default network.
                     cm.BindProcessToNetwork(null);
                     taskCompletionRequestConnected.SetResult(false);
-                    cm.UnregisterNetworkCallback(networkCallback);
+                    cm.UnregisterNetworkCallback(this);
                 }
                 catch (Exception e)
                 {
@@ -177,9 +174,9 @@ namespace AppEvrimex.Droid
                 {
                     if (i != 0)
                     {
-                        var intent1 = new Intent("android.settings.LOCATION_SOURCE_SETTINGS");
-                        intent1.AddFlags(ActivityFlags.NewTask);
-                        Android.App.Application.Context.StartActivity(intent1);
+                        var intentLocationSettings = new Intent("android.settings.LOCATION_SOURCE_SETTINGS");
+                        intentLocationSettings.AddFlags(ActivityFlags.NewTask);
+                        Android.App.Application.Context.StartActivity(intentLocationSettings);
                     }
                 }
                 else
@@ -333,7 +330,7 @@ namespace AppEvrimex.Droid
                 int networkID = wifiManager.AddNetwork(wifiConfiguration);
                 // API 27 is Android 8.1. From that level it disconnects first, so that
                 // EnableNetwork with true switches to the new network.
-                if ((int)Build.VERSION.SdkInt >= 27)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.OMr1)
                 {
                     wifiManager.Disconnect();
                 }

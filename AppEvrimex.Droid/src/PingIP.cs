@@ -1,3 +1,4 @@
+using AppEvrimex.Model;
 using AppEvrimex.Pages;
 using AppEvrimex.ViewModel;
 using Rg.Plugins.Popup.Services;
@@ -45,7 +46,7 @@ namespace AppEvrimex.Droid
         /// </summary>
         bool flag = false;
 
-        private AppEvrimex.Pages.Detail Navigate_ => Application.Current.MainPage as AppEvrimex.Pages.Detail;
+        private Detail Navigate_ => Application.Current.MainPage as Detail;
 
 
         public static PingIP Current
@@ -70,26 +71,26 @@ namespace AppEvrimex.Droid
         /// </summary>
         public async void Ping_Arp()
         {
-            AppEvrimex.Model.iPlataform iPlataform = DependencyService.Get<AppEvrimex.Model.iPlataform>();
+            iPlataform iPlataform = DependencyService.Get<iPlataform>();
             flag = false;
             verifica = 0;
 
             instances = 0;
             request = 0;
 
-            AppEvrimex.ViewModel.ViewModelControle.Stopbusc = false;
+            ViewModelControle.Stopbusc = false;
 
 
             // Uses the current address when one is set. Otherwise it loads the saved models and
             // takes element [0,1] of the saved table.
-            if (AppEvrimex.Model.ModelosSalvos.Mac_atual == null)
+            if (ModelosSalvos.Mac_atual == null)
             {
-                AppEvrimex.Model.ModelosSalvos.Modelos_Salvos();
-                Mac_address_salvo = AppEvrimex.Model.ModelosSalvos.Mac_salvo[0, 1];
+                ModelosSalvos.Modelos_Salvos();
+                Mac_address_salvo = ModelosSalvos.Mac_salvo[0, 1];
             }
             else
             {
-                Mac_address_salvo = AppEvrimex.Model.ModelosSalvos.Mac_atual;
+                Mac_address_salvo = ModelosSalvos.Mac_atual;
             }
 
             // GetIp can block through up to ten platform lookups, so it runs off the calling
@@ -107,9 +108,9 @@ namespace AppEvrimex.Droid
             {
                 ViewModelRoteador.finding_esp = false;
 
-                if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0) await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
+                if (PopupNavigation.Instance.PopupStack.Count > 0) await PopupNavigation.Instance.PopAsync(true);
                 PopUpAlert alert = new PopUpAlert("Atenção", "Ocorreu um erro. O Aplicativo será encerrado.", "", "OK", false);
-                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(alert);
+                await PopupNavigation.Instance.PushAsync(alert);
                 await alert.PopupClosedTask;
                 iPlataform.finish();
             }
@@ -139,7 +140,7 @@ namespace AppEvrimex.Droid
         /// </summary>
         public string[] GetIp()
         {
-            AppEvrimex.Model.iPlataform iPlataform = DependencyService.Get<AppEvrimex.Model.iPlataform>();
+            iPlataform iPlataform = DependencyService.Get<iPlataform>();
             string ipEndereco = null;
             int loop = 0;
             string[] ip = new string[] { "0", "0", "0", "0" };  //ERRO DE CONEXÃO, APP FECHA.
@@ -165,7 +166,7 @@ namespace AppEvrimex.Droid
         /// </summary>
         public async void ESP(string Ip_para_salvar)
         {
-            string Menssage = await AppEvrimex.Model.ClientESP.Current.Get_FindESP("http://"+ Ip_para_salvar +"/connected");
+            string Menssage = await ClientESP.Current.Get_FindESP("http://"+ Ip_para_salvar +"/connected");
             if (Menssage != null && Menssage.Equals(Mac_address_salvo) && flag == false)
             {
                 // Setting instances stops the scan loops. The flag and Stopbusc keep later replies
@@ -199,7 +200,7 @@ namespace AppEvrimex.Droid
                         ViewModelRoteador.finding_esp = false;
                     }
 
-                    if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0) await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
+                    if (PopupNavigation.Instance.PopupStack.Count > 0) await PopupNavigation.Instance.PopAsync(true);
                 }
             }
         }
@@ -568,7 +569,7 @@ namespace AppEvrimex.Droid
         /// </summary>
         public async void Verifica_ip()
         {
-            AppEvrimex.Model.iPlataform iPlataform = DependencyService.Get<AppEvrimex.Model.iPlataform>();
+            iPlataform iPlataform = DependencyService.Get<iPlataform>();
 
             // Only the call that takes the count of five back to zero goes on.
             if (instances == 0 && request >= 5 && Interlocked.Exchange(ref request, 0) >= 5)
@@ -608,7 +609,7 @@ namespace AppEvrimex.Droid
                                 if (wifi.Contains(ViewModelAP.AquecedorSSID)) break;
 
                                 PopUpAlert alert = new PopUpAlert("Atenção", "Conecte-se em \"" + ViewModelAP.AquecedorSSID + "\", senha: \"" + ViewModelAP.AquecedorPASS + "\"", "Cancelar", "Conectar", false);
-                                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(alert);
+                                await PopupNavigation.Instance.PushAsync(alert);
                                 if (await alert.PopupClosedTask)
                                 {
                                     // Allows at most two accepted connect attempts. A third
@@ -634,9 +635,9 @@ namespace AppEvrimex.Droid
                         if (wifi.Contains(ViewModelAP.AquecedorSSID)) break;
                     }
 
-                    if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
+                    if (PopupNavigation.Instance.PopupStack.Count > 0)
                     {
-                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(true);
+                        await PopupNavigation.Instance.PopAllAsync(true);
                     }
 
                     ViewModelRoteador.finding_esp = false;
@@ -646,12 +647,12 @@ namespace AppEvrimex.Droid
                     if (count < 2)
                     {
                         PopUpAlert fb = new PopUpAlert("Atenção", "Ocorreu um erro. Verifique a senha e tente novamente!", "", "OK", false);
-                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(fb);
+                        await PopupNavigation.Instance.PushAsync(fb);
                     }
                     else
                     {
                         PopUpAlert fb = new PopUpAlert("Atenção", "Não foi possível encontrar o módulo, verifique a senha e tente novamente!", "", "OK", false);
-                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(fb);
+                        await PopupNavigation.Instance.PushAsync(fb);
                     }
                 }
             }
