@@ -288,10 +288,10 @@ namespace AppEvrimex.ViewModel
                                     }
                             }
 
-                            string pi = dependency_busca.GetIp();
-                                if (pi != null)
+                            string ip_atual = dependency_busca.GetIp();
+                                if (ip_atual != null)
                                 {
-                                    ip_cell = pi;
+                                    ip_cell = ip_atual;
                                 }
 
                                 // The reply is read by fixed position: 0 is the state, 2 the
@@ -689,11 +689,11 @@ namespace AppEvrimex.ViewModel
             });//task
 
             #region prioridade
-            this.tempUP = new Command(ic);
+            this.tempUP = new Command(Aumenta_temperatura);
 
         // Raise temperature. Clients that do not hold priority are refused, and a holder field
         // containing "null" while water flows means priority has to be claimed first.
-        void ic()
+        void Aumenta_temperatura()
          {
                 Task.Run(async () => //task para n interromper a outra
                 {
@@ -762,9 +762,9 @@ namespace AppEvrimex.ViewModel
                     }
                 });
             }
-        this.tempDOWN = new Command(ii);
-        // Lower temperature. It mirrors ic with "dec", and the display accepts only a drop.
-        void ii()
+        this.tempDOWN = new Command(Diminui_temperatura);
+        // Lower temperature. It mirrors Aumenta_temperatura with "dec", and the display accepts only a drop.
+        void Diminui_temperatura()
         {
             Task.Run(async () =>
             {
@@ -833,11 +833,11 @@ namespace AppEvrimex.ViewModel
 
         }
 
-            this.btnPOWER = new Command(im);
+            this.btnPOWER = new Command(Liga_desliga);
 
         // Power toggle. It is refused while another phone holds priority, and when state "11" is
         // reported with water flowing, which asks the user to close the tap.
-        void im()
+        void Liga_desliga()
         {
                 Task.Run(async () =>
                 {
@@ -895,10 +895,10 @@ namespace AppEvrimex.ViewModel
                     }
                 });
             }
-        this.btnPRIO = new Command(it);
+        this.btnPRIO = new Command(Prioridade);
         // Toggle priority. Claiming it sends this phone's IP. The follow-up "bus" reply confirms
         // the claim, then ramps the temperature one step per request toward the saved favourite.
-        void it()
+        void Prioridade()
         {
             Task.Run(async () =>
             {
@@ -1043,10 +1043,10 @@ namespace AppEvrimex.ViewModel
         }
             #endregion
             #region agendamento
-            this.Btn_Prog = new Command(iw);
+            this.Btn_Prog = new Command(Agendamento);
         // Opens the schedule. A loading popup is shown and the poll is paused through flag_preHeat
         // while the parameters are fetched. flag_preHeat is cleared here only when the fetch fails.
-        async void iw()
+        async void Agendamento()
         {
             iPlataform Agenda_dependecy = DependencyService.Get<iPlataform>();
             
@@ -1078,11 +1078,11 @@ namespace AppEvrimex.ViewModel
             }
         }
 
-        this.Btn_ciclo_unico = new Command(ix);
+        this.Btn_ciclo_unico = new Command(Ciclo_unico);
 
         // A single pre-heat cycle can be started only when no scheduled event or single cycle is
         // running. Pressing again while one runs turns it off.
-        async void ix()
+        async void Ciclo_unico()
         {
             string IP_esp = Preferences.Get("IP", null);
             iPlataform ciclo_dependecy = DependencyService.Get<iPlataform>();
