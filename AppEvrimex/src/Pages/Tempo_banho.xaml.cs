@@ -37,11 +37,11 @@ namespace AppEvrimex.Pages
             bool toggled_todos = Preferences.Get("Toggled_Todos", false);
 
             // Prices are kept in whole cents (Perfil rounds them), so the cast loses nothing.
-            float _preco_agua = Preferences.Get("Preco_agua", (float)0);
-            float _preco_gas = Preferences.Get("Preco_gas", (float)0);
+            float _preco_agua = Preferences.Get("Preco_agua", 0f);
+            float _preco_gas = Preferences.Get("Preco_gas", 0f);
 
             //CHAMANDO COMANDOS DO ESP
-            string resultado = await ClientESP.Current._GetConnectEsp("http://" + _ip + "/" + "tempo_banho" +
+            await ClientESP.Current._GetConnectEsp("http://" + _ip + "/" + "tempo_banho" +
                     "/" + _min + "/" + toggled_todos + "/" + ativo + "/" + _seg + "/" + (int)_preco_agua + "/" + (int)_preco_gas);
         }
         public void check_ativo(object sender, CheckedChangedEventArgs e)

@@ -183,8 +183,7 @@ namespace AppEvrimex.ViewModel
                         ViewModelControle.Stopbusc = false;
                         AutoTestePage.StopAuto = false;
                         POPUP_close = false;
-                        string ip_cell = "";
-                        ip_cell = _iplataform.GetIp();
+                        string ip_cell = _iplataform.GetIp();
                         string[] cmd = await ClientESP.Current._getESP("bus");
                         // The heater's "bus" reply is expected to have at least 18 fields. When
                         // field 17 contains "null", the phone's own IP is sent with the ":pri"
