@@ -172,7 +172,7 @@ namespace AppEvrimex.Pages
 
         async void ModeloSelecionado(Object sender, SelectedItemChangedEventArgs args)
         {
-            Verifica_Atualizacao Control_1 = new Verifica_Atualizacao();
+            Verifica_Atualizacao atualizacao = new Verifica_Atualizacao();
 
             var _item = (ModelosAquecedor)args.SelectedItem;
             // _modelo is null until a row is picked; ChamaPlug uses that to demand a selection.
@@ -183,7 +183,7 @@ namespace AppEvrimex.Pages
             if (LastPage == "MasterPage")
             {
                 // Conferir se firmware ta correto, caso nao esteja, alert e nao deixa continuar
-                if (await Control_1.Firmware() != 2)
+                if (await atualizacao.Firmware() != 2)
                 {
                     await DisplayAlert("Atenção!", "Atualize o firmware!", "OK");
                     _modelo = null;

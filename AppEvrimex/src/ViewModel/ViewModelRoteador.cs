@@ -21,7 +21,6 @@ namespace AppEvrimex.ViewModel
         string SSID_S;
         string PASS;
         public static bool trava_controle = false;
-        public static string IP_varr_2 = null;
         public static string networkSSID = "";
         public static string networkPass = "";
         static string Ssidconected = null;
@@ -29,7 +28,6 @@ namespace AppEvrimex.ViewModel
         public static bool con_manual = false;
         private static bool _StopRot = false;
         static int Second = 0;
-        static int Second_2 = 0;
         private   ObservableCollection<LevelWiFi> _list;
         private string _txt;
         private string _SelectedItem;        
@@ -41,7 +39,6 @@ namespace AppEvrimex.ViewModel
         private bool _StopRotning;
         private bool _viewpass = true;
         private bool senhav;
-        public ObservableCollection<LevelWiFi> Lista_2;
         private List<string> lstLocal_Roteador = new List<string>();
         private string _SSID_level;
         private static bool flag_tempo_limite=false;
