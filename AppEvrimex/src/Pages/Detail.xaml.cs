@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
-using System.Collections.Generic;
 
 
 namespace AppEvrimex.Pages
@@ -22,13 +21,13 @@ namespace AppEvrimex.Pages
             controle = 0,
             depuracao = 1,
             historico = 3,
-            errosDePref = 4,
+            erros = 4,
             modelos = 5,
             conviteConfig = 6,
             sobre = 7,
             termos = 9,
             atualizacao = 10,
-            sendDialog = 11
+            perfil = 11
         }
 
         public Detail()

@@ -78,7 +78,7 @@ namespace AppEvrimex.Pages
 				AutoTestePage.StopAuto = false;
 				ViewModelAP.StopAp = false;
 
-				await Navigate_.NavigateFromMenu((int)Detail.paginas.errosDePref);
+				await Navigate_.NavigateFromMenu((int)Detail.paginas.erros);
 			};
 
 			btnWiFiConfig.Clicked += (sender, e) =>
@@ -150,7 +150,7 @@ namespace AppEvrimex.Pages
 				AutoTestePage.StopAuto = false;
 				ViewModelAP.StopAp = false;
 
-				await Navigate_.NavigateFromMenu((int)Detail.paginas.sendDialog);
+				await Navigate_.NavigateFromMenu((int)Detail.paginas.perfil);
 			};
 
 		}
