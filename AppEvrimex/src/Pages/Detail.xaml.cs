@@ -14,20 +14,20 @@ namespace AppEvrimex.Pages
         Dictionary<int, NavigationPage> MenuPages = new Dictionary<int, NavigationPage>();
 
         /// <summary>
-        /// Menu ids, the values NavigateFromMenu switches on.
+        /// The menu's names for the ids NavigateFromMenu switches on, as Model.MenuItem numbers them.
         /// </summary>
         public enum paginas
         {
-            controle = 0,
-            depuracao = 1,
-            historico = 3,
-            erros = 4,
-            modelos = 5,
-            conviteConfig = 6,
-            sobre = 7,
-            termos = 9,
-            atualizacao = 10,
-            perfil = 11
+            controle = Model.MenuItem.Controle,
+            depuracao = Model.MenuItem.Depuracao,
+            historico = Model.MenuItem.Uso,
+            erros = Model.MenuItem.Falha,
+            modelos = Model.MenuItem.Produtos,
+            conviteConfig = Model.MenuItem.Convite,
+            sobre = Model.MenuItem.Evrimex,
+            termos = Model.MenuItem.Termos,
+            atualizacao = Model.MenuItem.FirmwareUpdate,
+            perfil = Model.MenuItem.Perfil
         }
 
         public Detail()

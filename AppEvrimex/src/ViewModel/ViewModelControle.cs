@@ -763,7 +763,8 @@ namespace AppEvrimex.ViewModel
                 });
             }
         this.tempDOWN = new Command(Diminui_temperatura);
-        // Lower temperature. It mirrors Aumenta_temperatura with "dec", and the display accepts only a drop.
+        // Lower temperature. It mirrors Aumenta_temperatura with "dec", and the display accepts
+        // only a drop.
         void Diminui_temperatura()
         {
             Task.Run(async () =>
